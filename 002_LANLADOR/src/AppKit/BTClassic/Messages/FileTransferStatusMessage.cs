@@ -1,0 +1,9 @@
+using GalaSoft.MvvmLight.Messaging;
+
+namespace LANLADOR.AppKit.BTClassic.Messages
+{
+    public class FileTransferStatusMessage : MessageBase
+    {
+        public bool FileTransfersInProcess { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace LANLADOR.AppKit.BTClassic.Messages
+{
+    /// <summary>
+    /// Carries no data; the message type alone is the signal.
+    /// </summary>
+    public class BluetoothDisabledMessage : GalaSoft.MvvmLight.Messaging.MessageBase
+    {
+    }
+}
