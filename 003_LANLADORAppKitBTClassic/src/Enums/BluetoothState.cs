@@ -8,7 +8,11 @@ namespace LANLADOR.AppKit.BTClassic.Enums
         DeviceNotPaired,
         DevicePaired,
         DeviceUnreachable,
-        DevicePlaceholder
+        DevicePlaceholder,
+        NotPaired = DeviceNotPaired,
+        Paired = DevicePaired,
+        PairFailed = DeviceUnreachable,
+        Label = DevicePlaceholder
     }
 
     /// <summary>
@@ -29,7 +33,11 @@ namespace LANLADOR.AppKit.BTClassic.Enums
         /// <summary>
         /// Device is paired
         /// </summary>
-        Bonded = 12
+        Bonded = 12,
+        NotBonded = None,
+        BondNone = None,
+        BondBonding = Bonding,
+        BondBonded = Bonded
     }
 
     public enum BluetoothState

@@ -66,6 +66,8 @@ namespace LANLADOR.AppKit.BTClassic.Interfaces
 
         bool IsBluetoothEnabled();
 
+        void UpdateBluetoothAdapterState(bool connectWhenBluetoothEnabled = false);
+
         void DeletePairedDevice(Abstracts.BluetoothDevice device);
 
     }

@@ -50,7 +50,7 @@ namespace LANLADOR.ConduitApp.Services
 		/// <param name="callerMember">The caller member.</param>
 		public void Debug(string message, Type type = null, string callerMember = null)
 		{
-			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.Debug, "");
+			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.DEBUG, "");
 			Console.WriteLine(message);
 			// Writers registered through the other interface run first, then the synchronous ones;
 			// an exception thrown by any writer stops the rest and the crash report.
@@ -72,7 +72,7 @@ namespace LANLADOR.ConduitApp.Services
 		/// <param name="callerMember">The caller member.</param>
 		public void Error(string message, Type type = null, string callerMember = null)
 		{
-			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.Error, "");
+			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.ERROR, "");
 			Console.WriteLine(message);
 			foreach (var writer in this._writers)
 			{
@@ -98,7 +98,7 @@ namespace LANLADOR.ConduitApp.Services
 		{
 			// exception must not be null, since ToString is called on it before any writer runs;
 			// the full text is carried in the message as well as passed to each writer.
-			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.Exception, exception.ToString());
+			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.EXCEPTION, exception.ToString());
 			Console.WriteLine(message);
 			foreach (var writer in this._writers)
 			{
@@ -122,7 +122,7 @@ namespace LANLADOR.ConduitApp.Services
 		public void Information(string message, Type type = null, [CallerMemberName] string callerMember = null)
 		{
 			Console.WriteLine(message);
-			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.Information, "");
+			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.INFORMATION, "");
 			foreach (var writer in this._writers)
 			{
 				writer.Information(logEvent);
@@ -204,7 +204,7 @@ namespace LANLADOR.ConduitApp.Services
 		public void Warning(string message, Type type = null, string callerMember = null)
 		{
 			Console.WriteLine(message);
-			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.Warning, "");
+			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.WARNING, "");
 			foreach (var writer in this._writers)
 			{
 				writer.Warning(logEvent);
