@@ -29,5 +29,14 @@ namespace LANLADOR.ConduitApp
 
             return str;
         }
+
+        /// <summary>
+        /// The Translations string named by this key, through the same lookup as
+        /// TranslateExtension: a key with no translation gives the key itself.
+        /// </summary>
+        public static string Translate(this string key)
+        {
+            return (string)new MarkupExtensions.TranslateExtension { Text = key }.ProvideValue(null);
+        }
     }
 }

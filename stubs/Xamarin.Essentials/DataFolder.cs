@@ -44,5 +44,10 @@ namespace Xamarin.Essentials
     {
         /// <summary>The version of the program that runs the app.</summary>
         public static string CurrentVersion => (System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0, 0)).ToString(3);
+
+        /// <summary>Called once at start; keeps no version history here (nothing reads it).</summary>
+        public static void Track()
+        {
+        }
     }
 }

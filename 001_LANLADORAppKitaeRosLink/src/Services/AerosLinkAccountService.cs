@@ -342,7 +342,7 @@ namespace LANLADOR.AppKit.aeRosLink.Services
         /// </summary>
         /// <param name="forceRefresh">If set to <c>true</c>, forces organizations to be retrieved from the aerosLink server.</param>
         /// <returns>Async Task, resulting in list of organizations.</returns>
-        public async Task<List<AerosLinkOrganization>> GetOrganizations(bool forceRefresh, CancellationToken cancellationToken = default)
+        public async Task<List<AerosLinkOrganization>> GetOrganizations(bool forceRefresh = false, CancellationToken cancellationToken = default)
         {
             if (Account == null)
             {

@@ -17,7 +17,6 @@ using GalaSoft.MvvmLight.Views;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using LANLADOR.AppKit.BTClassic.Interfaces;
-using LANLADOR.AppKit.Core.Error;
 
 namespace ConduitApp
 {

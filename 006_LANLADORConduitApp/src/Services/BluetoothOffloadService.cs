@@ -9,7 +9,6 @@ using LANLADOR.AppKit.Core.Interfaces;
 using LANLADOR.AppKit.Core.Interfaces.AppSettings;
 using LANLADOR.AppKit.Core.Interfaces.DataAbstractions;
 using LANLADOR.ConduitApp.Classes;
-using LANLADOR.ConduitApp.FileTypes;
 using LANLADOR.ConduitApp.Messages;
 using LANLADOR.ConduitApp.Popups;
 using LANLADOR.ConduitApp.ViewModels.PopupViewModels;

@@ -118,11 +118,11 @@ namespace LANLADOR.ConduitApp.Services
 		/// </summary>
 		/// <param name="message">The message.</param>
 		/// <param name="type">The type.</param>
-		/// <param name="callerMember">The caller member.</param>
-		public void Information(string message, Type type = null, [CallerMemberName] string callerMember = null)
+		/// <param name="callerMethodName">The caller member.</param>
+		public void Information(string message, Type type = null, [CallerMemberName] string callerMethodName = null)
 		{
 			Console.WriteLine(message);
-			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMember, message, LogType.INFORMATION, "");
+			var logEvent = new LogMessage(this.LoggingAsAppName, type, callerMethodName, message, LogType.INFORMATION, "");
 			foreach (var writer in this._writers)
 			{
 				writer.Information(logEvent);

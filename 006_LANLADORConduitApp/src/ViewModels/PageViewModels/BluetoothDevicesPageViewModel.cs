@@ -498,14 +498,14 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             {
                 await DialogService.ShowError(message: Translations.NoFlexScanFound,
                                               title: Translations.CouldNotConnect,
-                                              buttonLabel: Translations.Text_Ok,
+                                              buttonText: Translations.Text_Ok,
                                               afterHideCallback: null);
             }
             else
             {
                 await DialogService.ShowError(message: Translations.PairKeyInvalid,
                                                  title: Translations.PairingFailed,
-                                                 buttonLabel: Translations.Text_Ok,
+                                                 buttonText: Translations.Text_Ok,
                                                  afterHideCallback: null);
             }
 

@@ -1,4 +1,3 @@
-using LANLADOR.AppKit.Core.Interfaces.Services;
 using LANLADOR.ConduitApp.Classes;
 using LANLADOR.ConduitApp.Pages;
 using LANLADOR.ConduitApp.Pages.Bases;

@@ -11,7 +11,6 @@ using LANLADOR.ConduitApp.ViewModels.ControlsViewModels;
 using LANLADOR.AppKit.Core.Resources;
 using System.Runtime.CompilerServices;
 using LANLADOR.ConduitApp.Pages.Bases;
-using LANLADOR.AppKit.BTClassic.Service;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

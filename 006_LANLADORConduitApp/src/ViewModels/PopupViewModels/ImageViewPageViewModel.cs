@@ -1,7 +1,6 @@
 using System.IO;
 using LANLADOR.ConduitApp.Pages;
 using LANLADOR.ConduitApp.Services;
-using LANLADOR.ConduitApp.Services.Interfaces;
 using LANLADOR.ConduitApp.ViewModels.Base;
 using LANLADOR.ConduitApp.ViewModels.PageViewModels;
 using LANLADOR.AppKit.Core.Resources;

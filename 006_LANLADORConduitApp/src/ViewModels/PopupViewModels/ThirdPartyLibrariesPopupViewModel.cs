@@ -1,6 +1,5 @@
 using LANLADOR.ConduitApp.Pages;
 using LANLADOR.ConduitApp.Services;
-using LANLADOR.ConduitApp.Services.Interfaces;
 using LANLADOR.ConduitApp.ViewModels.Base;
 using LANLADOR.ConduitApp.ViewModels.ControlsViewModels;
 using LANLADOR.ConduitApp.ViewModels.PageViewModels;

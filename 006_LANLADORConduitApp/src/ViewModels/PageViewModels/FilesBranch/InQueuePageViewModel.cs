@@ -1,4 +1,3 @@
-using LANLADOR.AppKit.AeRosLinkService.Exceptions;
 using LANLADOR.ConduitApp.Classes;
 using LANLADOR.ConduitApp.Messages;
 using LANLADOR.ConduitApp.Pages;

@@ -1,6 +1,4 @@
-using LANLADOR.AppKit.AeRosLinkService.Exceptions;
 using LANLADOR.ConduitApp.Classes;
-using LANLADOR.ConduitApp.Exceptions;
 using LANLADOR.ConduitApp.Pages;
 
 using System;

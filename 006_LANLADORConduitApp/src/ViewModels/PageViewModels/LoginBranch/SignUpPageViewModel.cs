@@ -1,5 +1,4 @@
 using LANLADOR.AppKit.aeRosLink.Models;
-using LANLADOR.AppKit.BTClassic.Wincor;
 using LANLADOR.AppKit.Core.Resources;
 using LANLADOR.ConduitApp.Behaviors.EntryValidators;
 using LANLADOR.ConduitApp.Classes;

@@ -1,0 +1,8 @@
+using GalaSoft.MvvmLight.Messaging;
+
+namespace LANLADOR.ConduitApp.Messages
+{
+    public class AppForegroundedMessage : MessageBase
+    {
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for Rg.Plugins.Popup (not served here): the INavigation extensions, forwarding to PopupNavigation.Instance.
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Extensions
+{
+    public static class NavigationExtension
+    {
+        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
+            => PopupNavigation.Instance.PushAsync(page, animate);
+
+        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
+            => PopupNavigation.Instance.PopAsync(animate);
+
+        public static Task PopAllPopupAsync(this INavigation sender, bool animate = true)
+            => PopupNavigation.Instance.PopAllAsync(animate);
+
+        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true)
+            => PopupNavigation.Instance.RemovePageAsync(page, animate);
+    }
+}
