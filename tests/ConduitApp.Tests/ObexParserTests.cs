@@ -3,31 +3,22 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using CommonServiceLocator;
-using GalaSoft.MvvmLight.Ioc;
 using LANLADOR.AppKit.BraviLin;
 using LANLADOR.AppKit.BTClassic.Interfaces;
 using LANLADOR.AppKit.BTClassic.Messages;
-using LANLADOR.AppKit.Core;
-using LANLADOR.AppKit.Core.Interfaces;
-using LANLADOR.ConduitApp.Services;
 using Xunit;
 
 namespace ConduitApp.Tests
 {
-    public class ObexParserTests : IDisposable
+    [Collection("App")]
+    public class ObexParserTests
     {
-        private readonly string root = Directory.CreateTempSubdirectory("obex").FullName;
+        private readonly string root;
 
-        public ObexParserTests()
+        public ObexParserTests(AppFixture app)
         {
-            SimpleIoc.Default.Reset();
-            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
-            SimpleIoc.Default.Register<ILogger>(() => new Logger());
-            SimpleIoc.Default.Register<IFileSaveInterface>(() => new FolderFileSave(root));
+            root = app.DataFolder;
         }
-
-        public void Dispose() => Directory.Delete(root, true);
 
         [Fact]
         public void ReceivesTheSmallFileOfTheSpec()
@@ -113,38 +104,6 @@ namespace ConduitApp.Tests
             public override void Open() { }
             public override void Close() { }
             public override void Dispose() { }
-        }
-
-        /// <summary>
-        /// IFileSaveInterface over a folder, with the two members the parser calls.
-        /// </summary>
-        private class FolderFileSave : IFileSaveInterface
-        {
-            private readonly string root;
-
-            public FolderFileSave(string root) => this.root = root;
-
-            public string DefaultSaveLocation => root;
-
-            public Stream CreateFile(string FileName, out string RealFileName)
-            {
-                RealFileName = Path.Combine(root, FileName);
-                Directory.CreateDirectory(Path.GetDirectoryName(RealFileName));
-                return File.Create(RealFileName);
-            }
-
-            public string Move(string FilePath, string NewPath)
-            {
-                var target = Path.Combine(root, NewPath);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Move(Path.Combine(root, FilePath), target, true);
-                return target;
-            }
-
-            public string SaveToDownload(string FileName, byte[] data) => throw new NotSupportedException();
-            public string Save(string FilePath, byte[] data) => throw new NotSupportedException();
-            public byte[] Read(string FilePath) => throw new NotSupportedException();
-            public void Delete(string FilePath) => throw new NotSupportedException();
         }
     }
 }

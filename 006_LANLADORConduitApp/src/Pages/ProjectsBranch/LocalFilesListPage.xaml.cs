@@ -157,7 +157,7 @@ namespace LANLADOR.ConduitApp.Pages.ProjectsBranch
             var titleSpaceLabel = new Label()
             {
                 FontAttributes = FontAttributes.Bold,
-                FontSize = (double)Application.Current.Resources["Subtitle"],
+                FontSize = (OnPlatform<double>)Application.Current.Resources["Subtitle"],
                 HorizontalOptions = LayoutOptions.Center,
                 LineBreakMode = LineBreakMode.TailTruncation
             };
@@ -294,7 +294,7 @@ namespace LANLADOR.ConduitApp.Pages.ProjectsBranch
 
             var noFilesTitleLabel = new Label()
             {
-                FontSize = (double)Application.Current.Resources["Subtitle"],
+                FontSize = (OnPlatform<double>)Application.Current.Resources["Subtitle"],
                 HorizontalOptions = LayoutOptions.Center,
                 HorizontalTextAlignment = TextAlignment.Center
             };

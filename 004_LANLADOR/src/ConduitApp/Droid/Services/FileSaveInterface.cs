@@ -1,0 +1,62 @@
+using System.IO;
+using LANLADOR.AppKit.Core.Interfaces;
+using Xamarin.Essentials;
+
+namespace LANLADOR.ConduitApp.Droid.Services
+{
+    /// <summary>
+    /// Files under the app's data folder; relative paths are taken from DefaultSaveLocation.
+    /// </summary>
+    public class FileSaveInterface : IFileSaveInterface
+    {
+        public string DefaultSaveLocation => FileSystem.AppDataDirectory;
+
+        /// <summary>
+        /// Like Android's files, one still open elsewhere can be made again.
+        /// </summary>
+        public Stream CreateFile(string FileName, out string RealFileName)
+        {
+            RealFileName = FullPath(FileName);
+            return new FileStream(RealFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
+        }
+
+        public void Delete(string FilePath)
+        {
+            File.Delete(FullPath(FilePath));
+        }
+
+        public string Move(string FilePath, string NewPath)
+        {
+            var target = FullPath(NewPath);
+            File.Move(FullPath(FilePath), target, true);
+            return target;
+        }
+
+        public byte[] Read(string FilePath)
+        {
+            return File.ReadAllBytes(FullPath(FilePath));
+        }
+
+        public string Save(string FilePath, byte[] data)
+        {
+            var target = FullPath(FilePath);
+            File.WriteAllBytes(target, data);
+            return target;
+        }
+
+        public string SaveToDownload(string FileName, byte[] data)
+        {
+            return Save(Path.Combine("Download", FileName), data);
+        }
+
+        /// <summary>
+        /// The full path of a file, its folder made if missing.
+        /// </summary>
+        private string FullPath(string filePath)
+        {
+            var fullPath = Path.Combine(DefaultSaveLocation, filePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+            return fullPath;
+        }
+    }
+}
