@@ -24,7 +24,41 @@ namespace Xamarin.Forms.Platform.Android
             {
                 flyoutPage.Flyout.SendAppearing();
                 flyoutPage.Detail.SendAppearing();
+                if (flyoutPage.Detail is NavigationPage navigationPage)
+                {
+                    ShowNavigation(navigationPage);
+                }
             }
+        }
+
+        /// <summary>
+        /// As the Android navigation renderer does: the page pushed or uncovered appears, the one
+        /// covered or popped disappears.
+        /// </summary>
+        private static void ShowNavigation(NavigationPage navigationPage)
+        {
+            navigationPage.Pushed += (sender, args) =>
+            {
+                var stack = navigationPage.Navigation.NavigationStack;
+                if (stack.Count > 1)
+                {
+                    stack[stack.Count - 2].SendDisappearing();
+                }
+                args.Page.SendAppearing();
+            };
+            navigationPage.Popped += (sender, args) =>
+            {
+                args.Page.SendDisappearing();
+                navigationPage.CurrentPage.SendAppearing();
+            };
+            navigationPage.PoppedToRoot += (sender, args) =>
+            {
+                foreach (var page in ((PoppedToRootEventArgs)args).PoppedPages)
+                {
+                    page.SendDisappearing();
+                }
+                navigationPage.CurrentPage.SendAppearing();
+            };
         }
 
         protected override void OnStart()

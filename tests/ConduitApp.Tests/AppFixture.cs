@@ -120,6 +120,7 @@ namespace ConduitApp.Tests
         {
             if (Carousel != null)
             {
+                BackToDashboard();
                 return;
             }
             WaitFor(() => Shown is TermsOfUsePopup, "the terms of use");
