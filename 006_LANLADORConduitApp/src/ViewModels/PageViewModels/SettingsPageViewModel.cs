@@ -181,6 +181,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
         {
             base.OnDisappearing();
             AnalyticsService.LogCurrentSettings();
+            AnalyticsService.RefreshEnabled();
         }
     }
 }
