@@ -73,8 +73,7 @@ namespace ConduitApp.Tests
                 Assert.False(App.AppSettings.AppCenterAnalytics);
                 Assert.Equal("False", Analytics.Events.Last(e => e.Name == "Settings Modified").Properties["AppCenter Analytics"]);
                 var kept = Analytics.Events.Count;
-                Drawer("About");
-                WaitFor(() => Shown is AboutPage, "the about page");
+                Open<AboutPage>("About");
                 Assert.Equal(kept, Analytics.Events.Count);
             }
             finally
@@ -82,8 +81,9 @@ namespace ConduitApp.Tests
                 Toggle("AppCenterAnalytics", true);
                 BackToDashboard();
             }
-            Drawer("About");
-            WaitFor(() => Analytics.Events.Last().Name == "DrawerMenu Clicked: About", "the drawer event");
+            var clicks = Analytics.Events.Count(e => e.Name == "DrawerMenu Clicked: About");
+            Open<AboutPage>("About");
+            Assert.Equal(clicks + 1, Analytics.Events.Count(e => e.Name == "DrawerMenu Clicked: About"));
             BackToDashboard();
         }
 
