@@ -84,9 +84,21 @@ namespace Xamarin.Essentials
                 : new Dictionary<string, string>();
         }
 
+        /// <summary>
+        /// Written beside, then moved over the store, so a reader never sees a half-written file.
+        /// </summary>
         private static void Save(string sharedName, Dictionary<string, string> store)
         {
-            File.WriteAllText(StorePath(sharedName), JsonConvert.SerializeObject(store, Formatting.Indented));
+            var path = StorePath(sharedName);
+            File.WriteAllText(path + ".new", JsonConvert.SerializeObject(store, Formatting.Indented));
+            if (File.Exists(path))
+            {
+                File.Replace(path + ".new", path, null);
+            }
+            else
+            {
+                File.Move(path + ".new", path);
+            }
         }
     }
 
