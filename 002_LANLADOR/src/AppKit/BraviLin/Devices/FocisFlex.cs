@@ -123,7 +123,7 @@ namespace LANLADOR.AppKit.BraviLin.Devices
                 }
                 else
                 {
-                    RecievedFiles.Clear();
+                    RecievedFiles.RemoveAt(0);
                 }
             }
         }
