@@ -229,7 +229,7 @@ namespace LANLADOR.AppKit.BTClassic
             {
                 // Default
                 var removedDevice = deviceChanges.Removed.FirstOrDefault(b => b.Name == previouslySelected.Name);
-                if (removedDevice != null && removedDevice == previouslySelected)
+                if (removedDevice != null && removedDevice.Equals(previouslySelected))
                 {
                     //
                     // REPLACE Spec:

@@ -30,6 +30,7 @@ namespace ConduitApp.Tests
             DataFolder = Directory.CreateTempSubdirectory("conduitapp").FullName;
             Environment.SetEnvironmentVariable("CONDUITAPP_DATA", DataFolder);
             Environment.SetEnvironmentVariable("CONDUITAPP_BLUETOOTH_PORT", FreePort().ToString());
+            Environment.SetEnvironmentVariable("CONDUITAPP_BLUETOOTH_DEVICES", Path.Combine(DataFolder, "devices.json"));
             OnMainThread(() =>
             {
                 Activity = new MainActivity();

@@ -336,6 +336,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                 RefreshAllDevices();
             }, false);
 
+            Messenger.Register<BluetoothConnectionFailedMessage>(this, OnBluetoothConnectionFailedMessage, false);
+
             Messenger.Register<BluetoothDisabledMessage>(this, (msg) =>
             {
                 var notification = "Bluetooth is disabled";
@@ -385,6 +387,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             }
             else if (previousState == BluetoothBondState.Bonding)
             {
+                NotGoingBack = false;
                 if (newState == BluetoothBondState.Bonded)
                 {
                     OnDevicePaired();
@@ -494,7 +497,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             Logger.Warning("Bluetooth connection failed message received, Name:" + msg.BluetoothDeviceName + " message:" + msg.BluetoothError?.ToString());
             Title = Translations.Tap_To_Connect;
 
-            if (msg.BluetoothError?.Message == "PairKeyInvalid")
+            if (msg.BluetoothError?.Message != "PairKeyInvalid")
             {
                 await DialogService.ShowError(message: Translations.NoFlexScanFound,
                                               title: Translations.CouldNotConnect,
