@@ -71,10 +71,14 @@ while ((line = Console.ReadLine()) != null && line != "quit")
         switch (words[0])
         {
             case "page":
-                Console.WriteLine($"Shown: {Shown().GetType().Name} {Shown().Title}");
+                Console.WriteLine($"Shown: {Shown().GetType().Name} {Shown().Title ?? context?.GetType().GetProperty("Title")?.GetValue(context)}");
                 break;
             case "tap":
-                ((System.Windows.Input.ICommand)context.GetType().GetProperty(words[1]).GetValue(context)).Execute(words.Length > 2 ? words[2] : null);
+                // A parameter naming a row of the page's list stands for that row, as the row's own gesture passes it.
+                var row = context.GetType().GetProperties().Where(p => p.PropertyType.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(p.PropertyType))
+                    .SelectMany(p => ((System.Collections.IEnumerable)p.GetValue(context) ?? Array.Empty<object>()).Cast<object>())
+                    .FirstOrDefault(item => words.Length > 2 && item?.GetType().GetProperty("Name")?.GetValue(item) as string == words[2]);
+                ((System.Windows.Input.ICommand)context.GetType().GetProperty(words[1]).GetValue(context)).Execute(row ?? (words.Length > 2 ? words[2] : null));
                 break;
             case "set":
                 var property = context.GetType().GetProperty(words[1]);
