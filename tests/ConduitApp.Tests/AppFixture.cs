@@ -7,7 +7,11 @@ using System.Threading;
 using System.Windows.Input;
 using Android.OS;
 using LANLADOR.ConduitApp.Droid;
+using LANLADOR.AppKit.Core.Resources;
 using LANLADOR.ConduitApp.Pages;
+using LANLADOR.ConduitApp.Pages.ProjectsBranch;
+using LANLADOR.ConduitApp.ViewModels.ControlsViewModels;
+using LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch;
 using LANLADOR.ConduitApp.Popups;
 using LANLADOR.ConduitApp.ViewModels.PageViewModels;
 using Rg.Plugins.Popup.Services;
@@ -150,6 +154,22 @@ namespace ConduitApp.Tests
         {
             OnMainThread(() => ((DrawerPageViewModel)((FlyoutPage)Application.Current.MainPage).Flyout.BindingContext)
                 .DrawerComponentVM.Menus.First(menu => menu.MenuTitle == title).OnTapped.Execute(null));
+        }
+
+        /// <summary>
+        /// Opens Local Files from the drawer, then the folders named, one inside the other.
+        /// </summary>
+        public static LocalFilesListPageViewModel OpenLocalFiles(params string[] folders)
+        {
+            Drawer(Translations.LocalFiles);
+            WaitFor(() => Shown is LocalFilesListPage, "Local Files");
+            foreach (var name in folders)
+            {
+                var folder = ((LocalFilesListPageViewModel)Shown.BindingContext).Items.OfType<FolderListViewItemViewModel>().Single(f => f.Name == name);
+                OnMainThread(() => folder.OnTap.Execute(folder));
+                WaitFor(() => ((LocalFilesListPageViewModel)Shown.BindingContext).Title == name, name);
+            }
+            return (LocalFilesListPageViewModel)Shown.BindingContext;
         }
 
         /// <summary>

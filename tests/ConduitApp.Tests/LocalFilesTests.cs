@@ -72,7 +72,7 @@ namespace ConduitApp.Tests
         {
             Put("Job/fiber.jpg", Jpeg());
             Put("Job/guide.pdf", Encoding.ASCII.GetBytes("%PDF-1.4"));
-            var list = OpenFolder("Job");
+            var list = OpenLocalFiles("Job");
             foreach (var (row, viewer) in new[] { ("fiber", typeof(ImageViewPage)), ("guide", typeof(LocalPDFViewerPage)) })
             {
                 var item = list.Items.OfType<ItemListViewItemViewModel>().Single(i => i.Name == row);
@@ -132,7 +132,7 @@ namespace ConduitApp.Tests
         {
             Put("Job/a.sor", new byte[] { 1 });
             Put("Job/b.sor", new byte[] { 1 });
-            var list = OpenFolder("Job");
+            var list = OpenLocalFiles("Job");
             var rows = list.Items.Cast<ItemListViewItemViewModel>().ToList();
             OnMainThread(() => rows[0].LongPressed.Execute(null));
             OnMainThread(() => rows[1].OnTap.Execute(rows[1]));
@@ -191,29 +191,9 @@ namespace ConduitApp.Tests
             }
         }
 
-        private static LocalFilesListPageViewModel OpenLocalFiles()
-        {
-            Drawer(Translations.LocalFiles);
-            WaitFor(() => Shown is LocalFilesListPage, "Local Files");
-            return (LocalFilesListPageViewModel)Shown.BindingContext;
-        }
-
-        private static LocalFilesListPageViewModel OpenFolder(params string[] names)
-        {
-            var list = OpenLocalFiles();
-            foreach (var name in names)
-            {
-                var folder = list.Items.OfType<FolderListViewItemViewModel>().Single(f => f.Name == name);
-                OnMainThread(() => folder.OnTap.Execute(folder));
-                WaitFor(() => ((LocalFilesListPageViewModel)Shown.BindingContext).Title == name, name);
-                list = (LocalFilesListPageViewModel)Shown.BindingContext;
-            }
-            return list;
-        }
-
         private static ItemListViewItemViewModel OpenItem(params string[] folders)
         {
-            return OpenFolder(folders).Items.OfType<ItemListViewItemViewModel>().Single();
+            return OpenLocalFiles(folders).Items.OfType<ItemListViewItemViewModel>().Single();
         }
     }
 }
