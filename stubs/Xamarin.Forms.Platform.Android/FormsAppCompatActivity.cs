@@ -11,7 +11,7 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// Makes the application current and shows its MainPage; a flyout page shows its flyout and
-        /// its detail too, as the Android flyout renderer does.
+        /// its detail too, as the Android flyout renderer does, and the pages its detail pushes and pops.
         /// </summary>
         protected void LoadApplication(Application application)
         {
@@ -24,6 +24,29 @@ namespace Xamarin.Forms.Platform.Android
             {
                 flyoutPage.Flyout.SendAppearing();
                 flyoutPage.Detail.SendAppearing();
+                if (flyoutPage.Detail is NavigationPage navigationPage)
+                {
+                    // As the Android navigation renderer does: the page pushed or uncovered appears, the one it hides disappears.
+                    navigationPage.Pushed += (sender, e) =>
+                    {
+                        var stack = navigationPage.Navigation.NavigationStack;
+                        (stack.Count > 1 ? stack[stack.Count - 2] : null)?.SendDisappearing();
+                        e.Page.SendAppearing();
+                    };
+                    navigationPage.Popped += (sender, e) =>
+                    {
+                        e.Page.SendDisappearing();
+                        navigationPage.CurrentPage.SendAppearing();
+                    };
+                    navigationPage.PoppedToRoot += (sender, e) =>
+                    {
+                        foreach (var page in ((PoppedToRootEventArgs)e).PoppedPages)
+                        {
+                            page.SendDisappearing();
+                        }
+                        navigationPage.CurrentPage.SendAppearing();
+                    };
+                }
             }
         }
 

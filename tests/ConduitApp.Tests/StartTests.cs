@@ -106,6 +106,7 @@ namespace ConduitApp.Tests
             var size = new FileInfo(log).Length;
             Drawer("Help");
             WaitFor(() => new FileInfo(log).Length > size, "a longer log");
+            WaitFor(() => Shown is HelpPage, "the help page");
             BackToDashboard();
         }
 
@@ -115,6 +116,7 @@ namespace ConduitApp.Tests
             Assert.Contains(Analytics.Events, e => e.Name == "New Session");
             Drawer("About");
             WaitFor(() => Analytics.Events.Any(e => e.Name == "DrawerMenu Clicked: About"), "the drawer event");
+            WaitFor(() => Shown is AboutPage, "the about page");
             BackToDashboard();
         }
 
