@@ -118,7 +118,7 @@ namespace LANLADOR.ConduitApp.Services
             {
                 throw new ArgumentException($"No page has the key {pageKey}", nameof(pageKey));
             }
-            return NavigateTo((Page)Activator.CreateInstance(pageType), animated);
+            return OnMainThread(() => NavigateTo((Page)Activator.CreateInstance(pageType), animated));
         }
 
         public Task NavigateTo(Page page, bool animated = false)
