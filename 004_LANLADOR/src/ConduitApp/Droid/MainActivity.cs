@@ -38,8 +38,8 @@ namespace LANLADOR.ConduitApp.Droid
 
             App.RegisterServices();
             Bootloader.RegisterServices(this);
-            LoadApplication(new App());
             App.InitializeServices();
+            LoadApplication(new App());
         }
 
         protected override void OnResume()
