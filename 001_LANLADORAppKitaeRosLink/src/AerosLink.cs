@@ -18,6 +18,7 @@ namespace LANLADOR.AppKit.aeRosLink
             simpleIoc.Register<IAerosLinkAuthClient, AerosLinkAuthClient>();
             simpleIoc.Register<IAerosLinkSorsClient, AerosLinkSorsClient>();
             simpleIoc.Register<IAerosLinkAccountService, AerosLinkAccountService>();
+            simpleIoc.Register<IAerosLinkVersionService, AerosLinkVersionService>();
             simpleIoc.Register<IRestClient, RestClient>();
             simpleIoc.Register<AerosUploadService>();
             simpleIoc.Register<IAFLWebDavClient, LANLADORWebDavClient>();

@@ -211,12 +211,12 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.LoginBranch
                         // Maps known server error codes found in the JSON message to specific
                         // toasts. A failure while reading the message falls back to the generic
                         // failure toast.
-                        if ((e.Exception as LANLADORApiRequestFailedException).JsonMessage.Contains("ORGS_ARE_SET"))
+                        if (e.JsonMessage.Contains("ORGS_ARE_SET"))
                         {
                             Logger.Error($"Aggregate Error trying to delete the account:{e}");
                             ToastNotificationService.Notify(Translations.AccountDeleteFailedMustLeaveOrgsFirst);
                         }
-                        else if ((e.Exception as LANLADORApiRequestFailedException).JsonMessage.Contains("USER_IS_ADMIN"))
+                        else if (e.JsonMessage.Contains("USER_IS_ADMIN"))
                         {
                             Logger.Error($"Aggregate Error trying to delete the account:{e}");
                             ToastNotificationService.Notify(Translations.AccountDeleteFailedCannotBeAdmin);
