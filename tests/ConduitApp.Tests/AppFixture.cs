@@ -166,7 +166,7 @@ namespace ConduitApp.Tests
             WaitFor(() => Shown is UploadPage, "the dashboard");
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
