@@ -77,6 +77,11 @@ namespace ConduitApp.Tests
 
         public string Url { get; }
 
+        /// <summary>
+        /// The folder that holds the drive's files.
+        /// </summary>
+        public string Drive => Path.Combine(folder, "drive");
+
         public void Dispose()
         {
             process.Kill();
