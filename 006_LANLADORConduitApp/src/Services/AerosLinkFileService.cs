@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using ConduitApp;
 using LANLADOR.AppKit.aeRosLink.Messages;
 using LANLADOR.AppKit.aeRosLink.Services;

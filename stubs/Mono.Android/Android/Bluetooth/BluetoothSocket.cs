@@ -23,8 +23,8 @@ namespace Android.Bluetooth
             RemoteDevice = remoteDevice;
             this.client = client;
             network = client.GetStream();
-            InputStream = new LinkInputStream(this);
-            OutputStream = new LinkOutputStream(this);
+            InputStream = new LinkStream(this, true);
+            OutputStream = new LinkStream(this, false);
             BluetoothAdapter.Instance.Track(this, true);
         }
 
@@ -120,19 +120,24 @@ namespace Android.Bluetooth
             }
         }
 
-        /// <summary>The read half; closing it closes the link, as on Android.</summary>
-        private sealed class LinkInputStream : Stream
+        /// <summary>
+        /// One half of the link: reads for the input stream, writes for the output one; closing
+        /// either closes the link, as on Android.
+        /// </summary>
+        private sealed class LinkStream : Stream
         {
             private readonly BluetoothSocket socket;
+            private readonly bool reads;
 
-            public LinkInputStream(BluetoothSocket socket)
+            public LinkStream(BluetoothSocket socket, bool reads)
             {
                 this.socket = socket;
+                this.reads = reads;
             }
 
-            public override bool CanRead => !socket.closed;
+            public override bool CanRead => reads && !socket.closed;
             public override bool CanSeek => false;
-            public override bool CanWrite => false;
+            public override bool CanWrite => !reads && !socket.closed;
             public override long Length => throw new NotSupportedException();
 
             public override long Position
@@ -144,56 +149,26 @@ namespace Android.Bluetooth
             public override int Read(byte[] buffer, int offset, int count)
             {
                 ValidateBufferArguments(buffer, offset, count);
-                return socket.Read(buffer.AsSpan(offset, count));
+                return Read(buffer.AsSpan(offset, count));
             }
 
-            public override int Read(Span<byte> buffer) => socket.Read(buffer);
-
-            public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
-            public override void Flush()
-            {
-            }
-
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-            public override void SetLength(long value) => throw new NotSupportedException();
-
-            protected override void Dispose(bool disposing)
-            {
-                socket.Close();
-                base.Dispose(disposing);
-            }
-        }
-
-        /// <summary>The write half; closing it closes the link, as on Android.</summary>
-        private sealed class LinkOutputStream : Stream
-        {
-            private readonly BluetoothSocket socket;
-
-            public LinkOutputStream(BluetoothSocket socket)
-            {
-                this.socket = socket;
-            }
-
-            public override bool CanRead => false;
-            public override bool CanSeek => false;
-            public override bool CanWrite => !socket.closed;
-            public override long Length => throw new NotSupportedException();
-
-            public override long Position
-            {
-                get => throw new NotSupportedException();
-                set => throw new NotSupportedException();
-            }
+            public override int Read(Span<byte> buffer) => reads ? socket.Read(buffer) : throw new NotSupportedException();
 
             public override void Write(byte[] buffer, int offset, int count)
             {
                 ValidateBufferArguments(buffer, offset, count);
-                socket.Write(buffer.AsSpan(offset, count));
+                Write(buffer.AsSpan(offset, count));
             }
 
-            public override void Write(ReadOnlySpan<byte> buffer) => socket.Write(buffer);
+            public override void Write(ReadOnlySpan<byte> buffer)
+            {
+                if (reads)
+                {
+                    throw new NotSupportedException();
+                }
+                socket.Write(buffer);
+            }
 
-            public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
             public override void Flush()
             {
             }
