@@ -54,6 +54,8 @@ public static class AuthEndpoints
                 FirstName = firstName,
                 LastName = lastName,
                 Status = "InvitationPending",
+                // Its own personal folder, as every seeded account has.
+                Organizations = { new Organization { Id = Guid.NewGuid().ToString("N"), Name = "Personal Folder", FolderType = "Personal" } },
             };
             if (!accounts.TryAdd(account))
                 return SignupError("An account with this email already exists");

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -186,6 +187,18 @@ namespace ConduitApp.Tests
                 ((FlyoutPage)Application.Current.MainPage).Detail.Navigation.PopToRootAsync();
             });
             WaitFor(() => Shown is UploadPage, "the dashboard");
+        }
+
+        /// <summary>
+        /// A second app, as the host starts it, over that data folder, with no Bluetooth listener.
+        /// </summary>
+        public static ProcessStartInfo HostStart(string data)
+        {
+            var host = Path.Combine(AppContext.BaseDirectory, "../../../../../host/bin", Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(AppContext.BaseDirectory))), "net10.0/host.dll");
+            var start = new ProcessStartInfo("dotnet", $"\"{host}\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["CONDUITAPP_DATA"] = data;
+            start.Environment["CONDUITAPP_BLUETOOTH_PORT"] = "0";
+            return start;
         }
 
         public static int FreePort()

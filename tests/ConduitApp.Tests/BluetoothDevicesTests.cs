@@ -193,11 +193,8 @@ namespace ConduitApp.Tests
         {
             var data = Directory.CreateTempSubdirectory("bonded").FullName;
             WriteDevices(Path.Combine(data, "devices.json"), true, Headset, FlexScan, Focis);
-            var host = Path.Combine(AppContext.BaseDirectory, "../../../../../host/bin", Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(AppContext.BaseDirectory))), "net10.0/host.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{host}\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.Environment["CONDUITAPP_DATA"] = data;
+            var start = HostStart(data);
             start.Environment["CONDUITAPP_BLUETOOTH_DEVICES"] = Path.Combine(data, "devices.json");
-            start.Environment["CONDUITAPP_BLUETOOTH_PORT"] = "0";
             var settings = default(Dictionary<string, string>);
             using (var process = Process.Start(start))
             {

@@ -230,8 +230,8 @@ namespace ConduitApp.Tests
             WaitFor(() => Shown is SignInPage, "the sign-in page again");
             Assert.Contains(Translations.WebDav_SignUp_Complete_Registration, Toast.Shown);
             BackToDashboard();
-            SignIn("new@x.c");
-            Assert.Equal(Translations.PageErrorMessage, WaitForDialog().Message);
+            SignedIn("new@x.c");
+            Assert.Equal("new@x.c \n(Personal Folder)", DrawerEntries()[0]);
         }
 
         [Fact]
@@ -300,10 +300,7 @@ namespace ConduitApp.Tests
             File.WriteAllText(preferences, File.ReadAllText(Path.Combine(app.DataFolder, "preferences.json")).Replace(string.Join(".", token), expired));
             var logins = server.Log.Count(line => line == "POST /auth/login 200");
             var folders = server.Log.Count(line => line == "GET /drive/api/userFolders 200");
-            var host = Path.Combine(AppContext.BaseDirectory, "../../../../../host/bin", Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(AppContext.BaseDirectory))), "net10.0/host.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{host}\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.Environment["CONDUITAPP_DATA"] = data;
-            start.Environment["CONDUITAPP_BLUETOOTH_PORT"] = "0";
+            var start = HostStart(data);
             using (var process = Process.Start(start))
             {
                 while (!process.StandardOutput.ReadLine().StartsWith("Commands:"))

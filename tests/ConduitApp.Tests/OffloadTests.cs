@@ -89,6 +89,19 @@ namespace ConduitApp.Tests
             Assert.Equal("1", dashboard.CurrentlyInQueue);
         }
 
+        [Fact]
+        public void SameNamedTracesInTwoRoutesBothLand()
+        {
+            var first = Enumerable.Repeat((byte)1, 0x40).ToArray();
+            var second = Enumerable.Repeat((byte)2, 0x50).ToArray();
+
+            Push("FS300-1234", "00:11:22:33:44:01", ("JobA/Route1/t1.sor", first), ("JobA/Route2/t1.sor", second));
+
+            WaitFor(() => dashboard.CurrentlyOnDevice == "2", "both traces to be filed");
+            Assert.Equal(first, File.ReadAllBytes(Path.Combine(offloaded, "JobA", "Route1", "t1.sor")));
+            Assert.Equal(second, File.ReadAllBytes(Path.Combine(offloaded, "JobA", "Route2", "t1.sor")));
+        }
+
         [Theory]
         [InlineData("../unsafe.sor")]
         [InlineData("/tmp/unsafe.sor")]

@@ -40,10 +40,7 @@ namespace ConduitApp.Tests
         public void DecliningTheTermsClosesTheApp()
         {
             var data = Directory.CreateTempSubdirectory("declined").FullName;
-            var host = Path.Combine(AppContext.BaseDirectory, "../../../../../host/bin", Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(AppContext.BaseDirectory))), "net10.0/host.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{host}\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.Environment["CONDUITAPP_DATA"] = data;
-            start.Environment["CONDUITAPP_BLUETOOTH_PORT"] = "0";
+            var start = HostStart(data);
             using (var process = Process.Start(start))
             {
                 string line;
@@ -59,6 +56,29 @@ namespace ConduitApp.Tests
                 Assert.True(process.WaitForExit(30000));
             }
             Assert.Contains("\"TermsOfUseAccepted\": \"False\"", File.ReadAllText(Path.Combine(data, "preferences.json")));
+        }
+
+        [Fact]
+        public void OnlyTheFirstStartOnADataFolderIsANewInstall()
+        {
+            var data = Directory.CreateTempSubdirectory("installed").FullName;
+            var installs = 0;
+            for (var run = 0; run < 2; run++)
+            {
+                using (var process = Process.Start(HostStart(data)))
+                {
+                    string line;
+                    while ((line = process.StandardOutput.ReadLine()) != null && !line.StartsWith("AppCenter: TrackEvent New Session"))
+                    {
+                        installs += line.StartsWith("AppCenter: TrackEvent New Install") ? 1 : 0;
+                    }
+                    Assert.NotNull(line);
+                    process.StandardInput.WriteLine("quit");
+                    Assert.True(process.WaitForExit(30000));
+                }
+            }
+            Assert.Equal(1, installs);
+            Directory.Delete(data, true);
         }
 
         [Fact]

@@ -42,7 +42,8 @@ namespace ConduitApp.Tests
             {
                 App.AerosLinkFileService.UnMarkItemForUpload(item);
             }
-            Directory.Delete(Path.Combine(offloaded, "JobA"), true);
+            Directory.Delete(offloaded, true);
+            Directory.CreateDirectory(offloaded);
             App.AppSettings.AerosBaseUrl = DefaultValues.AerosLinkBaseUrls["Prod"];
             App.AppSettings.AutoDeleteTraces = false;
             App.AppSettings.AerosSyncedCounter = 0;
@@ -111,6 +112,32 @@ namespace ConduitApp.Tests
             Tap(route, "SyncAllTapped");
             WaitFor(() => route.Items.Count == 0 && route.NoFilesOnDevice, "the queue to empty");
             Assert.Equal(0, App.AerosLinkFileService.NumberOfFilesToTransfer);
+        }
+
+        [Fact]
+        public void CancelAllUnmarksEverySelectedEntryAndShowsTheTitleAgain()
+        {
+            Directory.CreateDirectory(Path.Combine(offloaded, "JobB"));
+            File.WriteAllText(Path.Combine(offloaded, "JobB", "trace3.sor"), "trace");
+            File.WriteAllText(Path.Combine(offloaded, "trace4.sor"), "trace");
+            foreach (var item in App.FileService.GetAllItems())
+            {
+                App.AerosLinkFileService.MarkItemForUpload(item);
+            }
+            Tap(Shown.BindingContext, "QueueTapped");
+            WaitFor(() => Shown is InQueuePage, "the queue");
+            var queue = (InQueuePageViewModel)Shown.BindingContext;
+            var entries = queue.Items.OfType<FileListViewItemViewModel>().ToDictionary(entry => entry.Name);
+            OnMainThread(() => entries["JobA"].LongPressed.Execute(null));
+            OnMainThread(() => entries["JobB"].OnTap.Execute(entries["JobB"]));
+            OnMainThread(() => entries["trace4"].OnTap.Execute(entries["trace4"]));
+            Assert.Equal($"{Translations.ItemsSeleted}:4", queue.Title);
+
+            Tap(queue, "SyncAllTapped");
+
+            Assert.True(queue.NoFilesOnDevice);
+            Assert.Equal(0, App.AerosLinkFileService.NumberOfFilesToTransfer);
+            Assert.Equal(Translations.FilesUploading, queue.Title);
         }
 
         private static void SignIn()

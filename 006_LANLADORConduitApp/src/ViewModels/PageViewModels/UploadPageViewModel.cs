@@ -316,6 +316,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                 if (AppSettings.FirstRun)
                 {
                     AnalyticsService.LogFirstLaunch();
+                    AppSettings.FirstRun = false;
                 }
 
                 AnalyticsService.LogNewSession();

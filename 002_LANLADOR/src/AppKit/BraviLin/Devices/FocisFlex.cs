@@ -94,8 +94,8 @@ namespace LANLADOR.AppKit.BraviLin.Devices
                 string extenstionOfImageFile1 = Path.GetExtension(RecievedFiles[0].FullFilePath);
                 string extenstionOfImageFile2 = Path.GetExtension(RecievedFiles[1].FullFilePath);
 
-                string fileNameOfImageFile1 = Path.GetFileNameWithoutExtension(RecievedFiles[0].FullFilePath);
-                string fileNameOfImageFile2 = Path.GetFileNameWithoutExtension(RecievedFiles[1].FullFilePath);
+                string fileNameOfImageFile1 = Path.GetFileNameWithoutExtension(RecievedFiles[0].FileName);
+                string fileNameOfImageFile2 = Path.GetFileNameWithoutExtension(RecievedFiles[1].FileName);
 
                 if (fileNameOfImageFile1 == fileNameOfImageFile2 && extenstionOfImageFile1 != extenstionOfImageFile2)
                 {

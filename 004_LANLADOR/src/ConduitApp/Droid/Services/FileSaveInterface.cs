@@ -25,10 +25,26 @@ namespace LANLADOR.ConduitApp.Droid.Services
             File.Delete(FullPath(FilePath));
         }
 
+        /// <summary>
+        /// An existing file is kept: the moved one gets a free name (name(1).ext, ...), which is returned.
+        /// </summary>
         public string Move(string FilePath, string NewPath)
         {
-            var target = FullPath(NewPath);
-            File.Move(FullPath(FilePath), target, true);
+            var source = FullPath(FilePath);
+            var requested = FullPath(NewPath);
+            var target = requested;
+            for (var i = 1; target != source; i++)
+            {
+                try
+                {
+                    File.Move(source, target);
+                    break;
+                }
+                catch (IOException) when (File.Exists(target))
+                {
+                    target = Path.Combine(Path.GetDirectoryName(requested), $"{Path.GetFileNameWithoutExtension(requested)}({i}){Path.GetExtension(requested)}");
+                }
+            }
             return target;
         }
 

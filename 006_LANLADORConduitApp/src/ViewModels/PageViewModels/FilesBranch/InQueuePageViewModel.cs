@@ -346,23 +346,20 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
             // Selection mode is turned off first so that UpdateTitle shows the folder title again
             // instead of a count.
             InSelectionMode = false;
-            for (int i = 0; i < Items.Count; i++)
+            // SyncFileTapped calls Refresh, which rebuilds Items with nothing selected, so the
+            // entries are walked in the list as it was when the button was tapped.
+            var entries = Items.ToList();
+            for (int i = 0; i < entries.Count; i++)
             {
-                ListViewItemViewModel model = Items[i];
+                ListViewItemViewModel model = entries[i];
                 var folder = model as FolderListViewItemViewModel;
                 if (folder != null)
                 {
                     if (folder.Selected)
                     {
-                        // SyncFileTapped calls Refresh, which rebuilds Items. Stepping i back one
-                        // re-checks the same index against the new list, so nothing is skipped
-                        // after the shift.
                         SyncFileTapped(model);
-                        i--;
                     }
 
-                    // This clears the flag on the entry that was just handled; after a refresh
-                    // that entry is no longer in Items.
                     folder.Selected = false;
                 }
                 var item = model as ItemListViewItemViewModel;
@@ -371,12 +368,12 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                     if (item.Selected)
                     {
                         SyncFileTapped(model);
-                        i--;
                     }
 
                     item.Selected = false;
                 }
             }
+            UpdateTitle();
         }
 
         /// <summary>
