@@ -37,11 +37,22 @@ Page Shown() => PopupNavigation.Instance.PopupStack.LastOrDefault() as Page
     ?? ((Application.Current.MainPage as FlyoutPage)?.Detail as NavigationPage)?.CurrentPage
     ?? Application.Current.MainPage;
 
+void PrintShown(Page page) => Console.WriteLine($"Shown: {page.GetType().Name} {page.Title}");
+
+// The text a list row shows: its name, else its text, else the row itself.
+string RowText(object row) => (row?.GetType().GetProperty("Name") ?? row?.GetType().GetProperty("Text") ?? row?.GetType().GetProperty("MenuTitle"))?.GetValue(row)?.ToString() ?? row?.ToString();
+
+// The elements of a page, the page included.
+System.Collections.Generic.IEnumerable<Element> Elements(Element element) =>
+    new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
+
 OnMainThread(() =>
 {
     activity = new MainActivity();
     activity.PerformCreate(null);
-    Application.Current.PageAppearing += (sender, page) => Console.WriteLine($"Shown: {page.GetType().Name} {page.Title}");
+    // The page that appeared while the app was built.
+    PrintShown(Shown());
+    Application.Current.PageAppearing += (sender, page) => PrintShown(page);
     activity.PerformStart();
     activity.PerformResume();
 });
@@ -56,7 +67,7 @@ new Thread(() =>
     Environment.Exit(0);
 }) { IsBackground = true }.Start();
 
-Console.WriteLine("Commands: page | tap <command> [parameter] | set <property> <value> | answer <button> | drawer <entry> | quit");
+Console.WriteLine("Commands: page | show [property] | tap <command> [parameter] | set <property> <value> | answer <button> | drawer <entry> | back | home | open | network <access> | bluetooth on|off | quit");
 string line;
 while ((line = Console.ReadLine()) != null && line != "quit")
 {
@@ -73,12 +84,40 @@ while ((line = Console.ReadLine()) != null && line != "quit")
             case "page":
                 Console.WriteLine($"Shown: {Shown().GetType().Name} {Shown().Title ?? context?.GetType().GetProperty("Title")?.GetValue(context)}");
                 break;
+            case "show":
+                // Each simple property (text, number, true/false) of the view model, and each list a line a row.
+                foreach (var shown in context.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0 && (words.Length == 1 || p.Name == words[1])))
+                {
+                    var value = shown.GetValue(context);
+                    if (value is IConvertible || (value == null && words.Length > 1))
+                    {
+                        Console.WriteLine($"{shown.Name}: {value}");
+                    }
+                    else if (value is System.Collections.IEnumerable rows && shown.PropertyType.IsGenericType)
+                    {
+                        Console.WriteLine($"{shown.Name}:");
+                        foreach (var entry in rows)
+                        {
+                            Console.WriteLine($"  {RowText(entry)}");
+                        }
+                    }
+                }
+                break;
             case "tap":
                 // A parameter naming a row of the page's list stands for that row, as the row's own gesture passes it.
                 var row = context.GetType().GetProperties().Where(p => p.PropertyType.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(p.PropertyType))
                     .SelectMany(p => ((System.Collections.IEnumerable)p.GetValue(context) ?? Array.Empty<object>()).Cast<object>())
-                    .FirstOrDefault(item => words.Length > 2 && item?.GetType().GetProperty("Name")?.GetValue(item) as string == words[2]);
-                ((System.Windows.Input.ICommand)context.GetType().GetProperty(words[1]).GetValue(context)).Execute(row ?? (words.Length > 2 ? words[2] : null));
+                    .FirstOrDefault(item => words.Length > 2 && RowText(item) == words[2]);
+                var command = context.GetType().GetProperty(words[1]);
+                // A command the page's view model does not have is the row's own, as its gesture or selection runs it.
+                var target = command == null && row != null ? row : context;
+                var tapped = (System.Windows.Input.ICommand)target.GetType().GetProperty(words[1]).GetValue(target);
+                if (Elements(Shown()).OfType<Button>().Any(button => button.Command == tapped && !button.IsEnabled))
+                {
+                    Console.WriteLine($"Disabled: {words[1]}");
+                    break;
+                }
+                tapped.Execute(row ?? (words.Length > 2 ? words[2] : null));
                 break;
             case "set":
                 var property = context.GetType().GetProperty(words[1]);
@@ -90,6 +129,26 @@ while ((line = Console.ReadLine()) != null && line != "quit")
                 break;
             case "answer":
                 Dialogs.Open.FirstOrDefault()?.Answer(words.Length > 1 ? string.Join(" ", words.Skip(1)) : null);
+                break;
+            case "back":
+                // Android's back button, handed to the activity.
+                activity.OnBackPressed();
+                break;
+            case "home":
+                // The user leaves the app: the activity pauses and stops.
+                activity.PerformPause();
+                activity.PerformStop();
+                break;
+            case "open":
+                // The user comes back to the app.
+                activity.PerformStart();
+                activity.PerformResume();
+                break;
+            case "network":
+                Xamarin.Essentials.Connectivity.SetNetworkAccess((Xamarin.Essentials.NetworkAccess)Enum.Parse(typeof(Xamarin.Essentials.NetworkAccess), words[1], true));
+                break;
+            case "bluetooth":
+                Android.Bluetooth.BluetoothAdapter.SetRadioEnabled(words[1] == "on");
                 break;
         }
     });

@@ -66,5 +66,8 @@ namespace Rg.Plugins.Popup.Pages
 
         /// <summary>Return true to close the popup; by default that is <see cref="CloseWhenBackgroundIsClicked"/>.</summary>
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
+
+        /// <summary>Return true to keep the popup open on Android's back button; by default it closes (see <see cref="Popup.SendBackPressed"/>).</summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }

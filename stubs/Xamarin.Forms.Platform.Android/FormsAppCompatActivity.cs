@@ -61,6 +61,18 @@ namespace Xamarin.Forms.Platform.Android
             };
         }
 
+        /// <summary>
+        /// As Forms does: the application's page gets the back button (a flyout hands it to its detail, a
+        /// navigation page to its page, then pops); unhandled, the activity's own back handling runs.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            if (application?.MainPage?.SendBackButtonPressed() != true)
+            {
+                base.OnBackPressed();
+            }
+        }
+
         protected override void OnStart()
         {
             base.OnStart();

@@ -50,6 +50,12 @@ namespace Android.App
 
         public void PerformDestroy() => MainThreadRunner.Run(OnDestroy);
 
+        /// <summary>Android's back button; by default the activity finishes.</summary>
+        public virtual void OnBackPressed()
+        {
+            Finish();
+        }
+
         /// <summary>Marks the activity as finishing and says so; the host decides what happens next.</summary>
         public virtual void Finish()
         {

@@ -42,6 +42,11 @@ namespace LANLADOR.ConduitApp.Droid
             LoadApplication(new App());
         }
 
+        public override void OnBackPressed()
+        {
+            Rg.Plugins.Popup.Popup.SendBackPressed(base.OnBackPressed);
+        }
+
         protected override void OnResume()
         {
             base.OnResume();
