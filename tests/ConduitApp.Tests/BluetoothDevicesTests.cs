@@ -117,6 +117,27 @@ namespace ConduitApp.Tests
         }
 
         [Fact]
+        public void TheSelectedDeviceStaysUnpairedOnceItsPairingIsDeleted()
+        {
+            Bond(FlexScan, Focis);
+            Resume();
+            WaitFor(() => Setting("LastConnectedDevice") == FlexScan, "the selection");
+            var devices = (BluetoothDevicesPageViewModel)OpenDevicesPage().BindingContext;
+            WaitFor(() => Row(devices, FlexScan)?.BtState == BluetoothPairedState.Paired && !devices.Refreshing, "the scan");
+
+            Tap(Row(devices, FlexScan), "DeletePairingCommand");
+            WaitFor(() => Dialogs.Open.Any(), "the confirm dialog");
+            Dialogs.Open.Single().Answer(Translations.DeleteYes);
+            WaitFor(() => Saved().SequenceEqual(new[] { Focis, "" }) && Setting("LastConnectedDevice") == "", "the saved selection to be cleared");
+
+            BackToDashboard();
+            Resume();
+            System.Threading.Thread.Sleep(1000);
+            Assert.Equal("", Setting("LastConnectedDevice"));
+            Assert.DoesNotContain(adapter.BondedDevices, device => device.Name == FlexScan);
+        }
+
+        [Fact]
         public void AFailedPairingShowsTheErrorDialog()
         {
             var devices = (BluetoothDevicesPageViewModel)OpenDevicesPage().BindingContext;

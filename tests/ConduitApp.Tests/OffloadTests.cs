@@ -4,8 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.Widget;
 using LANLADOR.AppKit.BraviLin;
+using LANLADOR.AppKit.BraviLin.Devices;
+using LANLADOR.AppKit.BTClassic.Abstracts;
+using LANLADOR.AppKit.BTClassic.Messages;
 using LANLADOR.AppKit.Core.Interfaces.AppSettings;
 using LANLADOR.AppKit.Core.Resources;
 using LANLADOR.ConduitApp.Classes;
@@ -90,16 +95,40 @@ namespace ConduitApp.Tests
         }
 
         [Fact]
-        public void SameNamedTracesInTwoRoutesBothLand()
+        public void SameNamedTracesAllLand()
         {
             var first = Enumerable.Repeat((byte)1, 0x40).ToArray();
             var second = Enumerable.Repeat((byte)2, 0x50).ToArray();
+            var again = Enumerable.Repeat((byte)3, 0x60).ToArray();
 
-            Push("FS300-1234", "00:11:22:33:44:01", ("JobA/Route1/t1.sor", first), ("JobA/Route2/t1.sor", second));
+            Push("FS300-1234", "00:11:22:33:44:01", ("JobA/Route1/t1.sor", first), ("JobA/Route2/t1.sor", second), ("JobA/Route1/t1.sor", again));
 
-            WaitFor(() => dashboard.CurrentlyOnDevice == "2", "both traces to be filed");
-            Assert.Equal(first, File.ReadAllBytes(Path.Combine(offloaded, "JobA", "Route1", "t1.sor")));
+            WaitFor(() => dashboard.CurrentlyOnDevice == "3", "the three traces to be filed");
             Assert.Equal(second, File.ReadAllBytes(Path.Combine(offloaded, "JobA", "Route2", "t1.sor")));
+            var route1 = Directory.GetFiles(Path.Combine(offloaded, "JobA", "Route1")).Select(File.ReadAllBytes);
+            Assert.Equal(new[] { first, again }, route1.OrderBy(content => content.Length));
+            Assert.DoesNotContain(Directory.GetFiles(app.DataFolder, "t1*", SearchOption.AllDirectories), file => !file.StartsWith(offloaded));
+        }
+
+        [Fact]
+        public async Task OffloadsOfOneDeviceSentAtOnceAreAllFiled()
+        {
+            var names = new List<string>();
+            for (var round = 0; round < 50; round++)
+            {
+                var device = new FlexScan(new BluetoothDevice { Name = $"FS300-{Guid.NewGuid():N}", Address = "00:11:22:33:44:09" });
+                var files = Enumerable.Range(0, 8).Select(i => App.FileSaveInterface.Save($"r{round}t{i}.sor", Passed)).ToList();
+                names.AddRange(files.Select(Path.GetFileName));
+                var start = new Barrier(files.Count);
+                await Task.WhenAll(files.Select(file => Task.Run(() =>
+                {
+                    start.SignalAndWait();
+                    App.Messenger.Send(new FileOffloadedMessage { DeviceOffloading = device, FileName = Path.GetFileName(file), FullFilePath = file, Job = "JobA", Route = "Route1" });
+                })));
+            }
+
+            WaitFor(() => dashboard.CurrentlyOnDevice == "400", "every trace to be filed");
+            Assert.All(names, name => Assert.True(File.Exists(Path.Combine(offloaded, "JobA", "Route1", name))));
         }
 
         [Theory]

@@ -10,6 +10,7 @@ using LANLADOR.ConduitApp.Messages;
 using Lanlador.BraviLin.Messages;
 using ConduitApp;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 
@@ -340,8 +341,10 @@ namespace LANLADOR.ConduitApp.Services
 
 
         /// <summary>
-        /// A file offloaded message has been sent
+        /// A file offloaded message has been sent. Devices send these from tasks of their own, so
+        /// the bookkeeping takes one at a time.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void FileOffloaded(FileOffloadedMessage obj)
         {
             // Zero times are left out of the session average, but the file is still counted and

@@ -434,7 +434,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                         Logger.Information($"Deleting pairing for device: {device.Name}", callerMethodName: nameof(DeleteSelectedTapped));
                         CrashAnalyticsReportingService?.TrackEvent("OnDeletePairing", new Dictionary<string, string> { { "Device", device.Name } });
                         // Delete the pairing
-                        BluetoothDeviceService.DeletePairedDevice(device.Name);
+                        BluetoothDeviceManager.DeletePairedDevice(device);
                     });
                 });
         }

@@ -135,7 +135,7 @@ namespace LANLADOR.AppKit.BraviLin.Devices
                 var route = ExtractRoute(fileNameWithExtension);
                 var renamedFile = FileNamingUtils.ConvertToTRMFriendlyFileName(Path.GetFileName(fileNameWithExtension),
                     UnderlyingDevice.Name);
-                e.FullFilePath = FileSaveInterface.Move(e.FileName, renamedFile);
+                e.FullFilePath = FileSaveInterface.Move(e.FullFilePath, renamedFile);
                 e.Job = job;
                 e.Route = route;
                 e.FileName = renamedFile;

@@ -9,6 +9,8 @@ namespace LANLADOR.ConduitApp.Droid.Services
     /// </summary>
     public class FileSaveInterface : IFileSaveInterface
     {
+        private static readonly object Moving = new object();
+
         public string DefaultSaveLocation => FileSystem.AppDataDirectory;
 
         /// <summary>
@@ -27,22 +29,23 @@ namespace LANLADOR.ConduitApp.Droid.Services
 
         /// <summary>
         /// An existing file is kept: the moved one gets a free name (name(1).ext, ...), which is returned.
+        /// Moves take turns, as File.Move looks for an existing file before it renames, so two at once
+        /// could both take the same free name.
         /// </summary>
         public string Move(string FilePath, string NewPath)
         {
             var source = FullPath(FilePath);
             var requested = FullPath(NewPath);
             var target = requested;
-            for (var i = 1; target != source; i++)
+            lock (Moving)
             {
-                try
-                {
-                    File.Move(source, target);
-                    break;
-                }
-                catch (IOException) when (File.Exists(target))
+                for (var i = 1; target != source && File.Exists(target); i++)
                 {
                     target = Path.Combine(Path.GetDirectoryName(requested), $"{Path.GetFileNameWithoutExtension(requested)}({i}){Path.GetExtension(requested)}");
+                }
+                if (target != source)
+                {
+                    File.Move(source, target);
                 }
             }
             return target;
