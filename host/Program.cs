@@ -39,8 +39,22 @@ Page Shown() => PopupNavigation.Instance.PopupStack.LastOrDefault() as Page
 
 void PrintShown(Page page) => Console.WriteLine($"Shown: {page.GetType().Name} {page.Title}");
 
-// The text a list row shows: its name, else its text, else the row itself.
-string RowText(object row) => (row?.GetType().GetProperty("Name") ?? row?.GetType().GetProperty("Text") ?? row?.GetType().GetProperty("MenuTitle"))?.GetValue(row)?.ToString() ?? row?.ToString();
+// The text a list row shows: its name, text, menu title, title or label, else the row itself.
+string RowText(object row) => new[] { "Name", "Text", "MenuTitle", "Title", "Label" }.Select(name => row?.GetType().GetProperty(name)).FirstOrDefault(shown => shown != null)?.GetValue(row)?.ToString() ?? row?.ToString();
+
+// The lists an object holds.
+System.Collections.Generic.IEnumerable<System.Collections.IEnumerable> Lists(object holder) => holder.GetType().GetProperties()
+    .Where(p => p.PropertyType.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(p.PropertyType))
+    .Select(p => (System.Collections.IEnumerable)p.GetValue(holder) ?? Array.Empty<object>());
+
+// The rows of an expanded row's own lists, as the page shows them under it.
+System.Collections.Generic.IEnumerable<object> SubRows(object row) =>
+    row?.GetType().GetProperty("Expanded")?.GetValue(row) is true ? Lists(row).SelectMany(rows => rows.Cast<object>()) : Array.Empty<object>();
+
+// The list of the page that shows a row, and where.
+(ListView list, int index) ListOf(object row) => Elements(Shown()).OfType<ListView>()
+    .Select(list => (list, list.ItemsSource?.Cast<object>().ToList().IndexOf(row) ?? -1))
+    .FirstOrDefault(found => found.Item2 >= 0);
 
 // The elements of a page, the page included.
 System.Collections.Generic.IEnumerable<Element> Elements(Element element) =>
@@ -99,14 +113,17 @@ while ((line = Console.ReadLine()) != null && line != "quit")
                         foreach (var entry in rows)
                         {
                             Console.WriteLine($"  {RowText(entry)}");
+                            foreach (var subRow in SubRows(entry))
+                            {
+                                Console.WriteLine($"    {RowText(subRow)}");
+                            }
                         }
                     }
                 }
                 break;
             case "tap":
                 // A parameter naming a row of the page's list stands for that row, as the row's own gesture passes it.
-                var row = context.GetType().GetProperties().Where(p => p.PropertyType.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(p.PropertyType))
-                    .SelectMany(p => ((System.Collections.IEnumerable)p.GetValue(context) ?? Array.Empty<object>()).Cast<object>())
+                var row = Lists(context).SelectMany(rows => rows.Cast<object>()).SelectMany(item => new[] { item }.Concat(SubRows(item)))
                     .FirstOrDefault(item => words.Length > 2 && RowText(item) == words[2]);
                 var command = context.GetType().GetProperty(words[1]);
                 // A command the page's view model does not have is the row's own, as its gesture or selection runs it.
@@ -115,6 +132,14 @@ while ((line = Console.ReadLine()) != null && line != "quit")
                 if (Elements(Shown()).OfType<Button>().Any(button => button.Command == tapped && !button.IsEnabled))
                 {
                     Console.WriteLine($"Disabled: {words[1]}");
+                    break;
+                }
+                // A row whose cell the page listens to is tapped in its list, so the page's handler hands the command what it passes.
+                var (list, index) = command == null && row != null ? ListOf(row) : default;
+                var cell = list?.TemplatedItems[index];
+                if (cell != null && typeof(Cell).GetField("Tapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cell) != null)
+                {
+                    list.NotifyRowTapped(index, cell);
                     break;
                 }
                 tapped.Execute(row ?? (words.Length > 2 ? words[2] : null));

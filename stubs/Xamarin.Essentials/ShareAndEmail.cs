@@ -111,7 +111,8 @@ namespace Xamarin.Essentials
             LastMessage = message ?? throw new ArgumentNullException(nameof(message));
             Console.WriteLine("Email: to=" + string.Join(",", message.To ?? new List<string>())
                 + " subject=" + message.Subject
-                + " attachments=" + string.Join(",", (message.Attachments ?? new List<EmailAttachment>()).Select(a => a.FullPath)));
+                + " attachments=" + string.Join(",", (message.Attachments ?? new List<EmailAttachment>()).Select(a => a.FullPath))
+                + Environment.NewLine + message.Body);
             return Task.CompletedTask;
         }
     }
