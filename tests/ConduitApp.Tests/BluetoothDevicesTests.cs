@@ -13,6 +13,7 @@ using LANLADOR.ConduitApp.Controls.ViewAdapters;
 using LANLADOR.ConduitApp.Pages;
 using LANLADOR.ConduitApp.Popups;
 using LANLADOR.ConduitApp.ViewModels.PageViewModels;
+using Microsoft.AppCenter.Analytics;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using App = global::ConduitApp.App;
@@ -191,8 +192,11 @@ namespace ConduitApp.Tests
         {
             WriteDevices(devicesFile, false, FlexScan, Focis, Bb);
             Bond(first);
+            int Connects() => Analytics.Events.Count(e => e.Name == "AutoConnectToDevice" && e.Properties["Device"] == first[0]);
+            var connects = Connects();
             Resume();
             WaitFor(() => Setting("LastConnectedDevice") == first[0], "the first selection");
+            WaitFor(() => Connects() > connects, "the connect to end");
 
             Bond(then);
             Unbond(unpaired);

@@ -79,6 +79,7 @@ namespace ConduitApp.Tests
             WaitFor(() => App.AerosLinkFileService.NumberOfFilesToTransfer == 0, "the upload");
             Assert.Equal("trace", File.ReadAllText(Path.Combine(server.Drive, "p1", "JobA", "Route1", "trace1.sor")));
             WaitFor(() => dashboard.NumberOfFilesSyncedToAeros == 1 && dashboard.CurrentlyInQueue == "0", "the dashboard counts");
+            WaitFor(() => !App.AerosLinkFileService.CurrentlyUploading, "the first round to end");
 
             App.AppSettings.AutoDeleteTraces = true;
             App.AerosLinkFileService.MarkFileForUpload(trace);

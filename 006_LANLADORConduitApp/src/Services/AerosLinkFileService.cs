@@ -127,10 +127,12 @@ namespace LANLADOR.ConduitApp.Services
                     lock (Gate)
                     {
                         filePath = MarkedFiles.FirstOrDefault();
-                    }
-                    if (filePath == null)
-                    {
-                        break;
+                        if (filePath == null)
+                        {
+                            // Stops and clears the flag together, so a file marked now starts a new round.
+                            CurrentlyUploading = false;
+                            return;
+                        }
                     }
                     if (!File.Exists(filePath))
                     {
@@ -152,14 +154,12 @@ namespace LANLADOR.ConduitApp.Services
                         App.FileService.DeleteFile(filePath);
                     }
                 }
+                CurrentlyUploading = false;
             }
             catch (Exception e)
             {
-                App.Logger.Exception("Uploading the marked files stopped", e, GetType(), nameof(UploadMarkedFiles));
-            }
-            finally
-            {
                 CurrentlyUploading = false;
+                App.Logger.Exception("Uploading the marked files stopped", e, GetType(), nameof(UploadMarkedFiles));
             }
         }
 
