@@ -180,6 +180,28 @@ namespace ConduitApp.Tests
             Assert.Contains(Translations.DrawerMenu_SignOutaeROS, DrawerEntries());
         }
 
+        [Fact]
+        public void WithoutSecureStorageThePasswordIsNotKeptInTheSettings()
+        {
+            var secure = Path.Combine(app.DataFolder, "securestorage.json");
+            var kept = File.Exists(secure) ? File.ReadAllText(secure) : null;
+            File.WriteAllText(secure, "unavailable");
+            try
+            {
+                SignedIn("one@x.c");
+                Assert.DoesNotContain(AerosServer.Password, File.ReadAllText(Path.Combine(app.DataFolder, "preferences.json")));
+            }
+            finally
+            {
+                File.Delete(secure);
+                if (kept != null)
+                {
+                    File.WriteAllText(secure, kept);
+                }
+                App.AppSettings.Remove(DefaultValues.AerosLinkSettingsPassword);
+            }
+        }
+
         [Theory]
         [InlineData("", AerosServer.Password, "ViewModel_Login_UsernameRequired")]
         [InlineData("one@x.c", "", "ViewModel_Login_PasswordRequired")]

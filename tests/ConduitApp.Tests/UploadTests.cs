@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using LANLADOR.AppKit.aeRosLink.Clients;
 using LANLADOR.AppKit.Core;
 using LANLADOR.AppKit.Core.Resources;
 using LANLADOR.ConduitApp.Pages;
@@ -139,6 +140,33 @@ namespace ConduitApp.Tests
             Assert.True(queue.NoFilesOnDevice);
             Assert.Equal(0, App.AerosLinkFileService.NumberOfFilesToTransfer);
             Assert.Equal(Translations.FilesUploading, queue.Title);
+        }
+
+        [Fact]
+        public void AnUploadThatCannotReachTheServerEndsTheSyncingIndicator()
+        {
+            var dashboard = (UploadPageViewModel)Shown.BindingContext;
+            using (var gone = new AerosServer())
+            {
+                App.AppSettings.AerosBaseUrl = gone.Url;
+                SignIn();
+            }
+            App.AerosLinkFileService.MarkFileForUpload(Path.Combine(offloaded, "JobA", "Route1", "trace1.sor"));
+            WaitFor(() => !App.AerosLinkFileService.CurrentlyUploading, "the round to stop");
+            Assert.False(dashboard.SyncingToAeros);
+            Assert.Equal(1, App.AerosLinkFileService.NumberOfFilesToTransfer);
+        }
+
+        [Fact]
+        public void TheDriveListingWalksASubfolderNamedLikePartOfItsPath()
+        {
+            Directory.CreateDirectory(Path.Combine(server.Drive, "p1", "Walk", "Wa"));
+            File.WriteAllText(Path.Combine(server.Drive, "p1", "Walk", "Wa", "trace.sor"), "trace");
+            SignIn();
+            var client = new LANLADORWebDavClient();
+            client.Init(App.AppSettings.AerosLinkDriveBaseUrl, App.AppSettings.AuthenticationToken);
+            var resources = client.GetResources(App.AppSettings.AerosLinkDriveBaseUrl + "p1/Walk/").Result;
+            Assert.Contains("/drive/p1/Walk/Wa/trace.sor", resources.Select(resource => resource.Uri));
         }
 
         private static void SignIn()

@@ -158,6 +158,7 @@ namespace LANLADOR.AppKit.aeRosLink.Clients
                 response = await UnderlyingClient.GetRawFile(new Uri(remoteFilePath));
                 if (!response.IsSuccessful)
                 {
+                    response.Dispose();
                     throw new System.Exception("Failed to GetFile " + remoteFilePath);
                 }
             }
@@ -193,13 +194,13 @@ namespace LANLADOR.AppKit.aeRosLink.Clients
                         }
 
 
-                        // Recurses into a collection unless its display name already appears in
-                        // the path, which stops the listed folder from listing itself again.
-                        if (!remoteFilePath.Contains(resource.DisplayName) && resource.IsCollection)
+                        // Recurses into a collection unless it is the listed folder itself, which
+                        // stops the listed folder from listing itself again.
+                        var resourceUri = new Uri(new Uri(UnderlyingURI), resource.Uri);
+                        if (resourceUri.AbsolutePath.TrimEnd('/') != new Uri(remoteFilePath).AbsolutePath.TrimEnd('/') && resource.IsCollection)
                         {
-                            // Strips the leading "/" from the resource path before appending it to
-                            // the base URI.
-                            resources = (await GetResources(UnderlyingURI + resource.Uri.Remove(0, 1), resources)).ToList();
+                            // The resource path is resolved against the base URI's server.
+                            resources = (await GetResources(resourceUri.AbsoluteUri, resources)).ToList();
                         }
 
                     }

@@ -26,7 +26,7 @@ namespace LANLADOR.AppKit.aeRosLink.Models
 
         public override string ToString()
         {
-            return $"AerosLinkSignUpResponse: {{ FirstName={FirstName}, LastName={LastName}, Status={Status}, Username={Username}, Email={Email}, CreatedAt={CreatedAt}";
+            return $"AerosLinkSignUpResponse: {{ FirstName={FirstName}, LastName={LastName}, Status={Status}, Username={Username}, Email={Email}, CreatedAt={CreatedAt} }}";
         }
     }
 }

@@ -134,7 +134,7 @@ namespace LANLADOR.AppKit.aeRosLink.Services
             {
                 _logger.Exception("SecureStorage Set Exception: ", ex, null, nameof(SignIn));
                 _appSettings.Set(DefaultValues.AerosLinkSettingsEmail, username);
-                _appSettings.Set(DefaultValues.AerosLinkSettingsPassword, password);
+                _appSettings.Set(DefaultValues.AerosLinkSettingsPassword, string.Empty);   // never kept in plain settings: the user signs in again when the token expires.
             }
 
             return loginSuccess;

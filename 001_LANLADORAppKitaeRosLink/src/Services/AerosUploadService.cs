@@ -71,13 +71,13 @@ namespace LANLADOR.AppKit.aeRosLink.Services
 			// path interface, so we need to kludge and create a folder in the root of the drive and drop things there.
 			var RemoteDirectory = $"{orgId}";
 
-			await Client.CreateFolder(RemoteDirectory);
-
 			List<string> DirectoriesNeeded = new List<string>(RemoteFilePath.Split('/'));
 			DirectoriesNeeded.RemoveAt(DirectoriesNeeded.Count - 1); // Last item is the file, skip it.
 
 			try
 			{
+				await Client.CreateFolder(RemoteDirectory);
+
 				for (var x = 0; x < DirectoriesNeeded.Count; x++)
 				{
 					RemoteDirectory = RemoteDirectory + "/" + DirectoriesNeeded[x];
