@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using LANLADOR.AppKit.BraviLin.Devices;
+using LANLADOR.AppKit.BTClassic.Abstracts;
+using LANLADOR.AppKit.BTClassic.Messages;
 using LANLADOR.AppKit.Core.Resources;
 using LANLADOR.ConduitApp.Pages;
 using LANLADOR.ConduitApp.Pages.FilesBranch;
@@ -124,7 +127,7 @@ namespace ConduitApp.Tests
             Assert.Equal("Items selected: 1", list.Title);
             Tap(list, "ShareAllTapped");
             WaitFor(() => SharedFiles().SequenceEqual(new[] { "Export.zip" }), "the selection zip");
-            Assert.False(list.InSelectionMode);
+            Assert.Equal((false, Translations.LocalFiles), (list.InSelectionMode, list.Title));
         }
 
         [Fact]
@@ -139,6 +142,16 @@ namespace ConduitApp.Tests
             Assert.Equal("Items selected: 2", list.Title);
             Tap(list, "CancelTapped");
             Assert.Equal(("Job", false, false), (list.Title, list.InSelectionMode, rows.Any(r => r.Selected)));
+        }
+
+        [Fact]
+        public void ATraceOffloadedIntoTheShownFolderIsListed()
+        {
+            Put("Job/Route/a.sor", new byte[] { 1 });
+            var list = OpenLocalFiles("Job", "Route");
+            var file = global::ConduitApp.App.FileSaveInterface.Save("b.sor", new byte[] { 2 });
+            global::ConduitApp.App.Messenger.Send(new FileOffloadedMessage { DeviceOffloading = new FlexScan(new BluetoothDevice { Name = "FS300-1234", Address = "00:11:22:33:44:01" }), FileName = "b.sor", FullFilePath = file, Job = "Job", Route = "Route" });
+            WaitFor(() => list.Items.OfType<ItemListViewItemViewModel>().Any(row => row.Name == "b"), "the offloaded trace");
         }
 
         [Fact]

@@ -1,5 +1,8 @@
 using System.IO;
 using System.Linq;
+using LANLADOR.AppKit.BraviLin.Devices;
+using LANLADOR.AppKit.BTClassic.Abstracts;
+using LANLADOR.AppKit.BTClassic.Messages;
 using LANLADOR.AppKit.Core;
 using LANLADOR.AppKit.Core.Resources;
 using LANLADOR.ConduitApp.Pages;
@@ -46,6 +49,7 @@ namespace ConduitApp.Tests
             Directory.CreateDirectory(offloaded);
             App.AppSettings.AerosBaseUrl = DefaultValues.AerosLinkBaseUrls["Prod"];
             App.AppSettings.AutoDeleteTraces = false;
+            App.AppSettings.AutoUploadTraces = false;
             App.AppSettings.AerosSyncedCounter = 0;
             OnMainThread(((UploadPageViewModel)Shown.BindingContext).OnAppearing);
         }
@@ -139,6 +143,47 @@ namespace ConduitApp.Tests
             Assert.True(queue.NoFilesOnDevice);
             Assert.Equal(0, App.AerosLinkFileService.NumberOfFilesToTransfer);
             Assert.Equal(Translations.FilesUploading, queue.Title);
+        }
+
+        [Fact]
+        public void SyncAllMarksTheSelectionAndShowsTheTitleAgain()
+        {
+            var list = OpenLocalFiles("JobA", "Route1");
+            var rows = list.Items.Cast<ItemListViewItemViewModel>().ToList();
+            OnMainThread(() => rows[0].LongPressed.Execute(null));
+            OnMainThread(() => rows[1].OnTap.Execute(rows[1]));
+            Tap(list, "SyncAllTapped");
+            Assert.Equal(("Route1", 2), (list.Title, App.AerosLinkFileService.NumberOfFilesToTransfer));
+        }
+
+        [Fact]
+        public void SyncingAndCancellingAFolderReachFilesAtEveryDepth()
+        {
+            Directory.CreateDirectory(Path.Combine(offloaded, "JobA", "Route1", "Fiber1"));
+            File.WriteAllText(Path.Combine(offloaded, "JobA", "Route1", "Fiber1", "trace3.sor"), "trace");
+            var job = (FolderListViewItemViewModel)OpenLocalFiles().Items.Single();
+            OnMainThread(() => job.SyncFileTapped.Execute(null));
+            Assert.Equal(3, App.AerosLinkFileService.NumberOfFilesToTransfer);
+            BackToDashboard();
+            Tap(Shown.BindingContext, "QueueTapped");
+            WaitFor(() => Shown is InQueuePage, "the queue");
+            var queue = (InQueuePageViewModel)Shown.BindingContext;
+            OnMainThread(() => ((FolderListViewItemViewModel)queue.Items.Single()).SyncFileTapped.Execute(null));
+            Assert.True(queue.NoFilesOnDevice);
+            Assert.Equal(0, App.AerosLinkFileService.NumberOfFilesToTransfer);
+        }
+
+        [Fact]
+        public void ATraceOffloadedIntoTheShownQueueFolderIsListed()
+        {
+            App.AppSettings.AutoUploadTraces = true;
+            App.AerosLinkFileService.MarkFileForUpload(Path.Combine(offloaded, "JobA", "Route1", "trace1.sor"));
+            Tap(Shown.BindingContext, "QueueTapped");
+            WaitFor(() => Shown is InQueuePage, "the queue");
+            var queue = (InQueuePageViewModel)Shown.BindingContext;
+            var file = App.FileSaveInterface.Save("trace5.sor", new byte[] { 1 });
+            App.Messenger.Send(new FileOffloadedMessage { DeviceOffloading = new FlexScan(new BluetoothDevice { Name = "FS300-1234", Address = "00:11:22:33:44:01" }), FileName = "trace5.sor", FullFilePath = file, Job = "", Route = "" });
+            WaitFor(() => queue.Items.OfType<ItemListViewItemViewModel>().Any(row => row.Name == "trace5"), "the offloaded trace");
         }
 
         private static void SignIn()

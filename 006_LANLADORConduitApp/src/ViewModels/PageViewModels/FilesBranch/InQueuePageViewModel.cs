@@ -197,14 +197,14 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
             Logger.Information($"File added message received by the InQueue Files list page for file {args.FilePath}");
             // Paths are matched by substring, so a file counts as nested whenever this folder's
             // path appears anywhere in its containing path. A file added directly to this folder
-            // is ignored here.
+            // rebuilds the list, which shows it if it is marked.
             if (args.ContainingFolder.RelativePath != Folder.RelativePath && args.ContainingFolder.RelativePath.Contains(Folder.RelativePath))
             {
                 //give the file to the lowest relative folder
                 for (int i = 0; i < Items.Count; i++)
                 {
                     var tempFolder = Items[i] as FolderListViewItemViewModel;
-                    if (tempFolder != null && args.ContainingFolder.RelativePath.Contains(tempFolder.Folder.RelativePath))
+                    if (tempFolder != null && (args.ContainingFolder.RelativePath + "/").StartsWith(tempFolder.Folder.RelativePath + "/"))
                     {
                         Logger.Information($"File added to contained folder named  {tempFolder.Folder.RelativePath}");
                         tempFolder.Refresh();
@@ -212,6 +212,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                     }
                 }
             }
+            else if (args.ContainingFolder.RelativePath == Folder.RelativePath)
+                Refresh();
         }
         private void FileDeleted(FileDeletedMessage args)
         {
@@ -226,6 +228,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                     {
                         Logger.Information($"File deleted message found the item in the current folder. attempting to remove it");
                         Items.RemoveAt(i);
+                        NoFilesOnDevice = Items.Count == 0;
                         return;
                     }
                 }
@@ -235,7 +238,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                 for (int i = 0; i < Items.Count; i++)
                 {
                     var tempFolder = Items[i] as FolderListViewItemViewModel;
-                    if (tempFolder != null && args.ContainingFolder.RelativePath.Contains(tempFolder.Folder.RelativePath))
+                    if (tempFolder != null && (args.ContainingFolder.RelativePath + "/").StartsWith(tempFolder.Folder.RelativePath + "/"))
                     {
                         Logger.Information($"File deleted message found the item in a contained folder attempting to refresh the contained item count.");
                         tempFolder.Refresh();
@@ -414,7 +417,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                 //get subfolders and get all their items for unmarking too
                 foreach (Folder subfolder in FileService.GetFolders(folder.Folder))
                 {
-                    foreach (Item item in FileService.GetItems(subfolder))
+                    foreach (Item item in FileService.GetAllItems(subfolder))
                     {
                         AerosLinkFileService.UnMarkItemForUpload(item);
                     }

@@ -227,9 +227,9 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     for (int i = 0; i < this.Items.Count; i++)
                     {
                         FolderListViewItemViewModel folderItem = this.Items[i] as FolderListViewItemViewModel;
-                        // The first folder whose path is a substring of the event's folder is
-                        // refreshed, and the loop stops there.
-                        if (folderItem != null && args.ContainingFolder.RelativePath.Contains(folderItem.Folder.RelativePath))
+                        // The folder that is the event's folder or holds it is refreshed, and the
+                        // loop stops there.
+                        if (folderItem != null && (args.ContainingFolder.RelativePath + "/").StartsWith(folderItem.Folder.RelativePath + "/"))
                         {
                             foundFolder = true;
                             Logger.Information("File added to contained folder named  " + folderItem.Folder.RelativePath, null, nameof(FileAdded));
@@ -242,6 +242,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                         this.Refresh();
                 }
             }
+            else
+                this.Refresh();
         }
 
         private void FileDeleted(FileDeletedMessage args)
@@ -282,7 +284,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     for (int i = 0; i < this.Items.Count; i++)
                     {
                         FolderListViewItemViewModel folderItem = this.Items[i] as FolderListViewItemViewModel;
-                        if (folderItem != null && args.ContainingFolder.RelativePath.Contains(folderItem.Folder.RelativePath))
+                        if (folderItem != null && (args.ContainingFolder.RelativePath + "/").StartsWith(folderItem.Folder.RelativePath + "/"))
                         {
                             Logger.Information("File deleted message found the item in a contained folder attempting to refresh the contained item count.", null, nameof(FileDeleted));
                             try
@@ -305,6 +307,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     }
                 }
             }
+            NoFilesOnDevice = this.Items.Count == 0;
         }
 
         private async void ItemTapped(object obj)
@@ -450,11 +453,12 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                 }
             }
             FileService.ShareItems(items);
+            UpdateTitle();
         }
 
         /// <summary>
-        /// Each selected entry is passed to SyncFileTapped, which toggles it. An entry already
-        /// marked for upload is therefore unmarked rather than re-marked.
+        /// Each selected entry not yet marked for upload is passed to SyncFileTapped, which marks
+        /// it. An entry already marked for upload is left as it is.
         /// </summary>
         private void OnSyncAllTapped(object obj)
         {
@@ -465,7 +469,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                 FolderListViewItemViewModel folderItem = item as FolderListViewItemViewModel;
                 if (folderItem != null)
                 {
-                    if (folderItem.Selected)
+                    if (folderItem.Selected && !folderItem.Syncing)
                     {
                         SyncFileTapped(item);
                     }
@@ -474,13 +478,14 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                 ItemListViewItemViewModel fileItem = item as ItemListViewItemViewModel;
                 if (fileItem != null)
                 {
-                    if (fileItem.Selected)
+                    if (fileItem.Selected && !fileItem.Syncing)
                     {
                         SyncFileTapped(item);
                     }
                     fileItem.Selected = false;
                 }
             }
+            UpdateTitle();
         }
 
         private void ShareFileTapped(object obj)
@@ -499,8 +504,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
 
         /// <summary>
         /// This toggles the upload mark. For a folder it covers the folder's own items and the
-        /// items of its direct subfolders, one level deep only. The row is then refreshed so its
-        /// syncing state updates.
+        /// items of its subfolders at every depth. The row is then refreshed so its syncing state
+        /// updates.
         /// </summary>
         private void SyncFileTapped(object obj)
         {
@@ -517,7 +522,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     var foldersToUnmark = FileService.GetFolders(folderItem.Folder);
                     foreach (var folder in foldersToUnmark)
                     {
-                        var itemsToUnmark2 = FileService.GetItems(folder);
+                        var itemsToUnmark2 = FileService.GetAllItems(folder);
                         foreach (var item in itemsToUnmark2)
                         {
                             AerosLinkFileService.UnMarkItemForUpload(item);
@@ -536,7 +541,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     var folders = FileService.GetFolders(folderItem.Folder);
                     foreach (var folder in folders)
                     {
-                        var items2 = FileService.GetItems(folder);
+                        var items2 = FileService.GetAllItems(folder);
                         foreach (var item in items2)
                         {
                             AerosLinkFileService.MarkItemForUpload(item);
