@@ -557,7 +557,17 @@ namespace LANLADOR.AppKit.BTClassic
                 SaveBluetoothDeviceState();
                 SetConnectionStatus(DeviceConnectionStatus.Connected_Idle);
                 Logger.Debug("Starting bluetooth client connect process ...");
-                await _bluetoothClient.ConnectToDevice();
+                try
+                {
+                    await _bluetoothClient.ConnectToDevice();
+                }
+                catch
+                {
+                    // A failed connect leaves the status Disconnected, so a later connect to this
+                    // device is not skipped as already connected; the selection stays for that retry.
+                    SetConnectionStatus(DeviceConnectionStatus.Disconnected);
+                    throw;
+                }
 
                 Logger.Debug($"Calling WaitForFiles() for {device} ...");
                 WaitForFiles(device);

@@ -25,6 +25,7 @@ namespace ConduitApp.Tests
     public class BluetoothDevicesTests : IDisposable
     {
         private const string FlexScan = "FS300-1A2B3C4D";
+        private const string FlexScanTwin = "FS300-1A2B3C99";
         private const string Focis = "FOCIS Flex2-5E6F7A8B";
         private const string Bb = "BB100-0C0D0E0F";
         private const string Headset = "Headset";
@@ -35,6 +36,7 @@ namespace ConduitApp.Tests
             [Focis] = "00:11:22:33:55:02",
             [Bb] = "00:11:22:33:55:03",
             [Headset] = "00:11:22:33:55:04",
+            [FlexScanTwin] = "00:11:22:33:55:05",
         };
 
         private readonly AppFixture app;
@@ -136,6 +138,22 @@ namespace ConduitApp.Tests
             System.Threading.Thread.Sleep(1000);
             Assert.Equal("", Setting("LastConnectedDevice"));
             Assert.DoesNotContain(adapter.BondedDevices, device => device.Name == FlexScan);
+        }
+
+        [Fact]
+        public void DeletingAPairingUnpairsThatDeviceAndNotOneNamedAlike()
+        {
+            WriteDevices(devicesFile, false, FlexScan, FlexScanTwin);
+            Bond(FlexScan, FlexScanTwin);
+            var devices = (BluetoothDevicesPageViewModel)OpenDevicesPage().BindingContext;
+            WaitFor(() => Row(devices, FlexScanTwin)?.BtState == BluetoothPairedState.Paired && !devices.Refreshing, "the scan");
+
+            Tap(Row(devices, FlexScanTwin), "DeletePairingCommand");
+            WaitFor(() => Dialogs.Open.Any(), "the confirm dialog");
+            Dialogs.Open.Single().Answer(Translations.DeleteYes);
+
+            WaitFor(() => !adapter.BondedDevices.Any(device => device.Name == FlexScanTwin), "the pairing to be deleted");
+            Assert.Contains(adapter.BondedDevices, device => device.Name == FlexScan);
         }
 
         [Fact]

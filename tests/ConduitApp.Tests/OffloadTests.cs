@@ -10,6 +10,7 @@ using Android.Widget;
 using LANLADOR.AppKit.BraviLin;
 using LANLADOR.AppKit.BraviLin.Devices;
 using LANLADOR.AppKit.BTClassic.Abstracts;
+using LANLADOR.AppKit.BTClassic.Interfaces;
 using LANLADOR.AppKit.BTClassic.Messages;
 using LANLADOR.AppKit.Core.Interfaces.AppSettings;
 using LANLADOR.AppKit.Core.Resources;
@@ -145,6 +146,38 @@ namespace ConduitApp.Tests
         }
 
         [Fact]
+        public void AfterAStallMidPacketTheNextFileLands()
+        {
+            var trace = Enumerable.Repeat((byte)4, 0x40).ToArray();
+            var name = Encoding.BigEndianUnicode.GetBytes("JobA/Route1/lost.sor\0");
+            var stalled = Packet(0x02, new byte[] { 0xC3, 0, 0, 0, 0x40 }.Concat(Header(0x01, name))).Take(10).ToArray();
+
+            Push("FS300-1234", "00:11:22:33:44:01", stalled, ("JobA/Route1/t2.sor", trace));
+
+            WaitFor(() => dashboard.CurrentlyOnDevice == "1", "the trace to be filed");
+            Assert.Equal(trace, File.ReadAllBytes(Path.Combine(offloaded, "JobA", "Route1", "t2.sor")));
+        }
+
+        [Fact]
+        public void ALinkTheAppHungUpShowsClosed()
+        {
+            IBluetoothStream link = null;
+            App.Messenger.Register<BluetoothDeviceConnected>(this, args => link = args.Stream);
+            try
+            {
+                Push("FS300-1234", "00:11:22:33:44:01", ("JobA/unsafe", Passed));
+
+                WaitFor(() => link != null, "the link");
+                Assert.False(link.IsOpen);
+                link.Close();
+            }
+            finally
+            {
+                App.Messenger.Unregister<BluetoothDeviceConnected>(this);
+            }
+        }
+
+        [Fact]
         public void FocisInspectionIsNamedThroughThePopup()
         {
             var fiber = App.AppSettings.UnamedSaveFiberNumber;
@@ -238,12 +271,14 @@ namespace ConduitApp.Tests
             Tap(naming, "SaveTapped");
         }
 
+        private static List<string> Push(string device, string address, params (string Name, byte[] Content)[] files) => Push(device, address, null, files);
+
         /// <summary>
         /// Plays an instrument on the radio stand-in's port: CONNECT, a name PUT and an end-of-body PUT per
         /// file, DISCONNECT, each sent once the previous one was answered. Returns the answers, in hex,
-        /// up to the app hanging up.
+        /// up to the app hanging up. Bytes given as stalled are sent after CONNECT, and then nothing for 5.5 s.
         /// </summary>
-        private static List<string> Push(string device, string address, params (string Name, byte[] Content)[] files)
+        private static List<string> Push(string device, string address, byte[] stalled, params (string Name, byte[] Content)[] files)
         {
             var packets = new List<byte[]> { ObexDefines.OBEX_CONNECT_REQUEST_MSG };
             foreach (var (name, content) in files)
@@ -262,6 +297,11 @@ namespace ConduitApp.Tests
                 {
                     foreach (var packet in packets)
                     {
+                        if (stalled != null && replies.Count == 1)
+                        {
+                            stream.Write(stalled);
+                            Thread.Sleep(5500);
+                        }
                         stream.Write(packet);
                         var reply = new byte[3];
                         stream.ReadExactly(reply);

@@ -180,7 +180,7 @@ namespace LANLADOR.AppKit.BraviLin
                     if (RecievingFile == false)
                     {
                         RecievingFile = true;
-                        OffloadWatch.Start();
+                        OffloadWatch.Restart();
                     }
 
                     Logger.Debug("OBEX_PUT");
@@ -250,6 +250,8 @@ namespace LANLADOR.AppKit.BraviLin
                     break;
                 }
 
+                var newData = StreamToReadFrom.ReadAllBytes();
+
                 if ((TransferTimeOutStopWatch.ElapsedMilliseconds > 5000) && (lengthOfTransfer > 0))
                 {
                     Logger.Debug(string.Format("Transfer timed out (1): {0}ms > 5000 ms clearing the internal data",
@@ -263,10 +265,8 @@ namespace LANLADOR.AppKit.BraviLin
 
                     FileName = "";
                     lengthOfTransfer = 0;
+                    ResetReceiver();
                 }
-
-
-                var newData = StreamToReadFrom.ReadAllBytes();
 
                 if (((newData.Length == 0) && (numOfEmptyReads < 3)) || (newData.Length != 0))
                 {
@@ -286,6 +286,7 @@ namespace LANLADOR.AppKit.BraviLin
                     Thread.Sleep(100);
                 }
             }
+            FileDataMemoryStream.Dispose();
         }
 
         private void ProcessPacket(byte[] data)

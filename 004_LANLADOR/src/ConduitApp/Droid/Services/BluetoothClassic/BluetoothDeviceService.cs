@@ -182,11 +182,11 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 				{
 					BluetoothAdapter adapter = GetBtAdapter();
 
-					// First tries bonded names containing deviceName minus its last two
-					// characters, then deviceName containing each bonded name minus its last two.
-					// A name shorter than two characters makes Substring throw, and the outer
-					// catch only logs that.
-					Android.Bluetooth.BluetoothDevice bluetoothDevice =
+					// First tries the bonded name equal to deviceName, then bonded names containing
+					// deviceName minus its last two characters, then deviceName containing each
+					// bonded name minus its last two. A name shorter than two characters makes
+					// Substring throw, and the outer catch only logs that.
+					Android.Bluetooth.BluetoothDevice bluetoothDevice = adapter.BondedDevices.Where(d => d.Name == deviceName).FirstOrDefault() ??
 						adapter.BondedDevices.Where(d => d.Name.Contains(deviceName.Substring(0, deviceName.Length - 2))).FirstOrDefault();
 					if (bluetoothDevice == null)
 					{

@@ -37,23 +37,23 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
         {
             get
             {
-                return UnderlyingSocket.IsConnected;
+                return UnderlyingSocket != null && UnderlyingSocket.IsConnected;
             }
         }
 
         public override void Close()
         {
-            // Close does nothing on a socket that is not connected; if it does close,
-            // UnderlyingSocket becomes null, so IsOpen and Open throw afterwards.
+            // The streams are closed only on a connected socket, but the socket is released
+            // either way; UnderlyingSocket then becomes null, so IsOpen reports false and Open throws.
             if (this.IsOpen)
             {
                 UnderlyingSocket.InputStream.Close();
                 UnderlyingSocket.OutputStream.Close();
-                UnderlyingSocket.Dispose();
-                UnderlyingSocket = null;
-                InputStream = null;
-                OutputStream = null;
             }
+            UnderlyingSocket?.Dispose();
+            UnderlyingSocket = null;
+            InputStream = null;
+            OutputStream = null;
         }
 
         public override void Dispose()
@@ -84,8 +84,13 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
         public override byte ReadByte()
         {
-            // The -1 end-of-stream value is cast to byte and comes back as 255.
-            return (byte)InputStream.ReadByte();
+            // The -1 end-of-stream value throws, as reading past the end of a ByteArrayIReader does.
+            int value = InputStream.ReadByte();
+            if (value < 0)
+            {
+                throw new EndOfStreamException();
+            }
+            return (byte)value;
         }
 
         public override string ReadExisting()
