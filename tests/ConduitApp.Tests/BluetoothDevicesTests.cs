@@ -80,6 +80,7 @@ namespace ConduitApp.Tests
             WaitFor(() => Shown == page && devices.Title == "1 Unpaired LANLADOR Devices Found", "the end of the next scan");
             Assert.Equal(new[] { "Paired", FlexScan, "Available", Focis }, Rows(devices));
             Assert.Equal(BluetoothPairedState.Paired, Row(devices, FlexScan).BtState);
+            Assert.Equal("FlexScan Device Paired", Analytics.Events.Last(e => e.Properties.GetValueOrDefault("Name") == FlexScan).Name);
 
             WriteDevices(devicesFile, false, FlexScan, Focis, Bb);
             Tap(devices, "RefreshCommand");

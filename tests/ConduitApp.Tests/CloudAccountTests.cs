@@ -203,6 +203,15 @@ namespace ConduitApp.Tests
         }
 
         [Fact]
+        public void AFailedSignInLogsItsException()
+        {
+            SignIn("one@x.c", "Wrong-pass9");
+            WaitForDialog();
+            var log = Path.Combine(app.DataFolder, "Logs", "FlexApp.Log");
+            WaitFor(() => File.ReadAllText(log).Contains($"LANLADORApiRequestFailedException: POST {server.Url}auth/login failed."), "the exception in the log");
+        }
+
+        [Fact]
         public void AnAccountWithTwoOrganizationsPicksOneOnTheirPage()
         {
             SignIn("two@x.c");

@@ -128,6 +128,17 @@ namespace ConduitApp.Tests
         }
 
         [Fact]
+        public void AnInspectionInAProjectFolderSharesItsReport()
+        {
+            PutInspection("SiteA1/A-B-C1_001_2_P", 'P');
+            var last = Share.LastRequest;
+            var inspection = OpenItem("SiteA1");
+            OnMainThread(() => inspection.ShareFileTapped.Execute(null));
+            WaitFor(() => Share.LastRequest != last, "the share");
+            Assert.Equal(new[] { "Preview.jpg" }, SharedFiles());
+        }
+
+        [Fact]
         public void SelectionModeCountsTheSelectionAndCancels()
         {
             Put("Job/a.sor", new byte[] { 1 });

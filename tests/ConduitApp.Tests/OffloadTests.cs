@@ -297,6 +297,6 @@ namespace ConduitApp.Tests
         /// <summary>
         /// A GIF with a two-colour table and the record in a comment extension.
         /// </summary>
-        private static byte[] Gif(string record) => Encoding.ASCII.GetBytes("GIF89a").Concat(new byte[13]).Concat(new byte[] { 0x21, 0xFE, (byte)record.Length }).Concat(Encoding.ASCII.GetBytes(record)).Concat(new byte[] { 0, 0x3B }).ToArray();
+        private static byte[] Gif(string record) => Encoding.ASCII.GetBytes("GIF89a").Concat(new byte[] { 0, 0, 0, 0, 0x80 }).Concat(new byte[8]).Concat(new byte[] { 0x21, 0xFE, (byte)record.Length }).Concat(Encoding.ASCII.GetBytes(record)).Concat(new byte[] { 0, 0x3B }).ToArray();
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using ConduitApp;
 
 namespace LANLADOR.ConduitApp.Classes
 {
@@ -22,7 +23,15 @@ namespace LANLADOR.ConduitApp.Classes
                 await Task.Delay(millisecondsDueTime, Token);
                 while (!IsCancellationRequested)
                 {
-                    await callback.Invoke();
+                    // A run that throws is logged, and the timer keeps its period.
+                    try
+                    {
+                        await callback.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        App.Logger.Exception("AsyncTimer callback failed", e);
+                    }
                     if (!IsCancellationRequested)
                         await Task.Delay(millisecondsPeriod, Token).ConfigureAwait(false);
                 }

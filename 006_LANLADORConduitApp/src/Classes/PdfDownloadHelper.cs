@@ -19,9 +19,10 @@ namespace LANLADOR.ConduitApp.Classes
         /// </summary>
         public static async Task<byte[]> DownloadFile(string url)
         {
-            HttpClient client = new HttpClient();
-
-            return App.Connectivity.NetworkAccess == NetworkAccess.Internet ?  await client.GetByteArrayAsync(url) : new byte[0];
+            using (HttpClient client = new HttpClient())
+            {
+                return App.Connectivity.NetworkAccess == NetworkAccess.Internet ?  await client.GetByteArrayAsync(url) : new byte[0];
+            }
         }
     }
 }

@@ -62,11 +62,11 @@ namespace LANLADOR.ConduitApp.Services
             // The first matching check wins, so each pairing sends at most one event. A device
             // matching none sends no event but is still recorded below.
             if (item.IsFocisFlexDevice())
-                TrackEvent("Focis FlexDevice UnPaired", props);
+                TrackEvent("Focis FlexDevice Paired", props);
             else if (item.IsFlexScanDevice())
-                TrackEvent("FlexScan Device UnPaired", props);
+                TrackEvent("FlexScan Device Paired", props);
             else if (item.IsLANLADORDevice())
-                TrackEvent("LANLADORDevice UnPaired", props);
+                TrackEvent("LANLADORDevice Paired", props);
 
             // Keyed by name, so pairing the same device again in a session counts once. A null
             // Name throws here.

@@ -103,7 +103,7 @@ namespace LANLADOR.ConduitApp.Services
         {
             await Task.Run(() =>
             {
-                Logger.Error(((LogMessage)log).Message);
+                Logger.Error(exception, ((LogMessage)log).Message);
             });
         }
 

@@ -87,7 +87,8 @@ namespace LANLADOR.ConduitApp.Services
         private void AddOffloadableDevice(IBluetoothOffloadable device)
         {
             if (device != null)
-                OffloadableDevices.Add(device);
+                lock (OffloadableDevices)
+                    OffloadableDevices.Add(device);
         }
 
         /// <summary>
@@ -267,7 +268,9 @@ namespace LANLADOR.ConduitApp.Services
         /// </summary>
         private void BluetoothDeviceConnected(BluetoothDeviceConnected args)
         {
-            var device = OffloadableDevices.Where(x => x.Name == args.Device.Name).FirstOrDefault();
+            IBluetoothOffloadable? device;
+            lock (OffloadableDevices)
+                device = OffloadableDevices.Where(x => x.Name == args.Device.Name).FirstOrDefault();
             if (device == null)
             {
                 device = CreateOffloadableDevice(args.Device);
@@ -485,10 +488,11 @@ namespace LANLADOR.ConduitApp.Services
                     file.ReadByte();  //Background Color Index
                     file.ReadByte();   //Pixel Aspect Ratio
                     // The low three bits encode the table size, so bits 010 give 2^(2+1) = 8
-                    // entries, which is 24 bytes. The table is skipped even when the flag bit
-                    // marking it as present is clear.
+                    // entries, which is 24 bytes. The table is skipped only when the flag bit
+                    // marking it as present is set.
                     int globalColorTableSize2 = (int)Math.Pow(2, (ExistingColorTableFlag & 0x07) + 1);
-                    file.ReadX(globalColorTableSize2 * 3);
+                    if ((ExistingColorTableFlag & 0x80) != 0)
+                        file.ReadX(globalColorTableSize2 * 3);
 
                     // The value is read as little-endian, so bytes 0x21 0xFE read as 0xFE21.
                     ushort Extension_Introducer_plus_Comment_Label = (ushort)(0x21 + (0xFE << 8));

@@ -77,9 +77,9 @@ namespace LANLADOR.ConduitApp.Services
                     return new Folder("");
                 }
             }
-            // Only the forward-slash prefix is stripped, so a backslash path on UWP keeps its full
-            // prefix in the relative path.
-            return new Folder(FolderPath.Replace(App.FileSaveInterface.DefaultSaveLocation + "/", "").Replace("Offloaded/",""));
+            // The prefix is stripped with the platform's separator, so the relative path uses it too.
+            string separator = App.AppSettings.LastKnownPlatform == "UWP" ? @"\" : "/";
+            return new Folder(FolderPath.Replace(App.FileSaveInterface.DefaultSaveLocation + separator, "").Replace("Offloaded" + separator,""));
         }
 
         public void CreateFolder(Folder ContainingFolder, string name)
@@ -546,40 +546,41 @@ namespace LANLADOR.ConduitApp.Services
 
         /// <summary>
         /// Only the forward-slash Offloaded prefix is removed. Any subfolder part is dropped by
-        /// Path.GetFileName, and every result is placed in the root folder.
+        /// Path.GetFileName, and the item is placed in the folder that holds the file.
         /// </summary>
         public Item GetItemFromPath(string file)
         {
+            Folder folder = GetFolderFromFilePath(file);
             file = file.Replace(App.FileSaveInterface.DefaultSaveLocation + "/Offloaded/", "");
             if (Path.GetExtension(file).ToLower() == ".jpg")
             {
                 // A jpg or a gif is always treated here as half of an inspection pair, whether or
                 // not the partner exists.
-                return new InspectionItem(Path.GetFileNameWithoutExtension(file), new Folder(""), Path.GetFileNameWithoutExtension(file));
+                return new InspectionItem(Path.GetFileNameWithoutExtension(file), folder, Path.GetFileNameWithoutExtension(file));
             }
             else if (Path.GetExtension(file).ToLower() == ".gif")
             {
-                return new InspectionItem(Path.GetFileNameWithoutExtension(file), new Folder(""), Path.GetFileNameWithoutExtension(file));
+                return new InspectionItem(Path.GetFileNameWithoutExtension(file), folder, Path.GetFileNameWithoutExtension(file));
             }
             else if (Path.GetExtension(file).ToLower() == ".sor")
             {
-                return new SorItem(Path.GetFileNameWithoutExtension(file), new Folder(""), Path.GetFileName(file));
+                return new SorItem(Path.GetFileNameWithoutExtension(file), folder, Path.GetFileName(file));
             }
             else if (Path.GetExtension(file).ToLower() == ".pdf")
             {
-                return new PDFItem(Path.GetFileNameWithoutExtension(file), new Folder(""), Path.GetFileName(file));
+                return new PDFItem(Path.GetFileNameWithoutExtension(file), folder, Path.GetFileName(file));
             }
             else if (Path.GetExtension(file).ToLower() == ".json")
             {
-                return new JsonItem(Path.GetFileNameWithoutExtension(file), new Folder(""), Path.GetFileName(file));
+                return new JsonItem(Path.GetFileNameWithoutExtension(file), folder, Path.GetFileName(file));
             }
             else if (Path.GetExtension(file).ToLower() == ".atd")
             {
-                return new AtdItem(Path.GetFileNameWithoutExtension(file), new Folder(""), Path.GetFileName(file));
+                return new AtdItem(Path.GetFileNameWithoutExtension(file), folder, Path.GetFileName(file));
             }
             else
             {
-                return new GeneralFileItem(Path.GetFileName(file), new Folder(""), Path.GetFileName(file));
+                return new GeneralFileItem(Path.GetFileName(file), folder, Path.GetFileName(file));
             }
         }
         /// <summary>
@@ -1000,8 +1001,8 @@ namespace LANLADOR.ConduitApp.Services
                 try
                 {
                     // Item names are split on underscores into group and number. If the name has
-                    // no underscore, IndexOf returns -1 and Substring throws, which the empty
-                    // catch below swallows, so nothing is shared.
+                    // no underscore, IndexOf returns -1 and Substring throws, which the catch
+                    // below logs, so nothing is shared.
                     int firstUndersscore = item.Name.IndexOf("_");
                     string group = item.Name.Substring(0, firstUndersscore).Replace("_", "");
                     int secondUnderscore = item.Name.Substring(firstUndersscore + 1).IndexOf("_");
@@ -1017,16 +1018,15 @@ namespace LANLADOR.ConduitApp.Services
                     string number = item.Name.Substring(firstUndersscore + 1, secondUnderscore).Replace("_", "");
                     string ProjectFolder = "";
                     // The project is the first path segment of the folder's relative path, split
-                    // on the platform's separator. A folder directly under Offloaded has no
-                    // separator, so IndexOf returns -1 and Substring throws, and the catch
-                    // swallows it.
+                    // on the platform's separator: the whole path for a folder directly under
+                    // Offloaded, and empty for the root.
                     if(App.AppSettings.LastKnownPlatform == "UWP")
                     {
-                        ProjectFolder = iItem.Folder.RelativePath.Substring(0,(iItem.Folder.RelativePath.IndexOf("\\")));
+                        ProjectFolder = iItem.Folder.RelativePath.Split('\\')[0];
                     }
                     else
                     {
-                        ProjectFolder = iItem.Folder.RelativePath.Substring(0,(iItem.Folder.RelativePath.IndexOf("/")));
+                        ProjectFolder = iItem.Folder.RelativePath.Split('/')[0];
                     }
 
                     // Builds a preview report from the image and overlay bytes and shares that
@@ -1034,8 +1034,9 @@ namespace LANLADOR.ConduitApp.Services
                     ShareFile(PreviewReportService.GenerateInspectionPreviewReport(iItem, UpdateInspectionInfo(iItem.ImageData, iItem.OverlayData), 
                         new Classes.Generators.InspectionPreviewGenerator.FiberGroup() { Group = group, Number = number, Project = ProjectFolder }));
                 }
-                catch(Exception)
+                catch(Exception e)
                 {
+                    App.Logger.Exception($"Exception sharing item {item.Name}", e);
                 }
             }
             else

@@ -98,14 +98,17 @@ namespace LANLADOR.ConduitApp.Classes.Generators
                 var tableHeightBitMap = DrawResultsTableToCanvas(canvas, group, result.ZoneInfo, result);
                 // Only the measured height is kept from the first pass; its pixels are thrown
                 // away.
+                canvas.Dispose();
                 bitmap.Dispose();
 
                 //Resize to correct height
-                bitmap = new SKBitmap(320, tableHeightBitMap);
-                canvas = new SKCanvas(bitmap);
-                DrawResultsImageToCanvas(canvas, resultsImage, resultsOverlayImage);
-                DrawResultsTableToCanvas(canvas, group, result.ZoneInfo, result);
-                return SaveBitmapToFile(bitmap, name);
+                using (bitmap = new SKBitmap(320, tableHeightBitMap))
+                using (canvas = new SKCanvas(bitmap))
+                {
+                    DrawResultsImageToCanvas(canvas, resultsImage, resultsOverlayImage);
+                    DrawResultsTableToCanvas(canvas, group, result.ZoneInfo, result);
+                    return SaveBitmapToFile(bitmap, name);
+                }
             }
             catch (Exception ex)
             {
@@ -150,7 +153,8 @@ namespace LANLADOR.ConduitApp.Classes.Generators
                 // Both images are stretched into the fixed 320x240 top band whatever their source
                 // size, so the overlay stays aligned with the picture only if both share one
                 // aspect ratio.
-                var resultsImage = SKImage.FromBitmap(SKBitmap.Decode(resultsImageBytes));
+                var resultsBitmap = SKBitmap.Decode(resultsImageBytes);
+                var resultsImage = SKImage.FromBitmap(resultsBitmap);
                 var sourceRect = new SKRect(0, 0, resultsImage.Width, resultsImage.Height);
                 var destinationRect = new SKRect(0, 0, 320, 240);
                 canvas.DrawImage(resultsImage, sourceRect, destinationRect);
@@ -159,6 +163,10 @@ namespace LANLADOR.ConduitApp.Classes.Generators
                 var sourceOverlayRect = new SKRect(0, 0, overlayImage.Width, overlayImage.Height);
                 var overlayImageRef = SKImage.FromBitmap(overlayImage);
                 canvas.DrawImage(overlayImageRef, sourceOverlayRect, destinationRect);
+                overlayImageRef.Dispose();
+                overlayImage.Dispose();
+                resultsImage.Dispose();
+                resultsBitmap.Dispose();
             }
             catch (Exception ex)
             {
@@ -442,6 +450,8 @@ namespace LANLADOR.ConduitApp.Classes.Generators
             // Quality 100 is the highest JPEG quality setting.
             var imageData = image.Encode(SKEncodedImageFormat.Jpeg, 100);
             var bytes = imageData.ToArray();
+            imageData.Dispose();
+            image.Dispose();
 
             var path = string.Empty;
             try
