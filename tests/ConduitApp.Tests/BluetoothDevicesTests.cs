@@ -86,6 +86,26 @@ namespace ConduitApp.Tests
             WaitFor(() => devices.Title == "2 Unpaired LANLADOR Devices Found" && Rows(devices).Contains(Bb), "the refreshed list");
         }
 
+        [Fact]
+        public void RefreshingAgainAndAgainListsEachDeviceOnce()
+        {
+            Bond(FlexScan);
+            var devices = (BluetoothDevicesPageViewModel)OpenDevicesPage().BindingContext;
+            for (var tap = 0; tap < 5; tap++)
+            {
+                Tap(devices, "RefreshCommand");
+            }
+            var seen = new List<string[]>();
+            for (var look = 0; look < 100; look++)
+            {
+                seen.Add(Rows(devices));
+                System.Threading.Thread.Sleep(20);
+            }
+            WaitFor(() => devices.Title == "1 Unpaired LANLADOR Devices Found" && !devices.Refreshing, "the end of the scans");
+            Assert.All(seen, rows => Assert.Equal(rows.Distinct(), rows));
+            Assert.Equal(new[] { "Paired", FlexScan, "Available", Focis }, Rows(devices));
+        }
+
         [Theory]
         [InlineData("No", true)]
         [InlineData("Yes", false)]

@@ -85,6 +85,18 @@ namespace ConduitApp.Tests
         }
 
         [Fact]
+        public void AnImageOpenedByItsFileNameOffersSharing()
+        {
+            Put("Job/fiber.jpg", Jpeg());
+            var item = OpenLocalFiles("Job").Items.OfType<ItemListViewItemViewModel>().Single();
+            OnMainThread(() => item.IconTapped.Execute(null));
+            WaitFor(() => Shown is ImageViewPage, "the image");
+            var image = (LANLADOR.ConduitApp.ViewModels.PopupViewModels.ImageViewPageViewModel)Shown.BindingContext;
+            Assert.True(image.ShareVisible);
+            Assert.NotNull(image.ShareTapped);
+        }
+
+        [Fact]
         public void ARemotePdfShowsTheCachedCopyElseSaysThereIsNone()
         {
             OnMainThread(() => Connectivity.SetNetworkAccess(NetworkAccess.None));

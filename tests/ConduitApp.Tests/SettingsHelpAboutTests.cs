@@ -235,6 +235,31 @@ namespace ConduitApp.Tests
             }
         }
 
+        [Theory]
+        [InlineData("Help")]
+        [InlineData("About")]
+        public void EmailLogsWithoutTheLogFolderOpensNoEmail(string entry)
+        {
+            var last = Email.LastMessage;
+            var logs = Path.Combine(app.DataFolder, "Logs");
+            Drawer(entry);
+            WaitFor(() => Shown is HelpPage || Shown is AboutPage, entry);
+            try
+            {
+                OnMainThread(() =>
+                {
+                    Directory.Move(logs, logs + ".away");
+                    Tap(Shown.BindingContext, "EmailLogs");
+                });
+            }
+            finally
+            {
+                OnMainThread(() => Directory.Move(logs + ".away", logs));
+                BackToDashboard();
+            }
+            Assert.Same(last, Email.LastMessage);
+        }
+
         [Fact]
         public void AboutShowsTheVersionAndLicencesOpenTheirEula()
         {

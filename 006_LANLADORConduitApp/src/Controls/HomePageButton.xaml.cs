@@ -15,11 +15,11 @@ namespace LANLADOR.ConduitApp.Controls
 
         void TapGestureRecognizer_Tapped(object sender, System.EventArgs e)
         {
-            // An unbound tile ignores taps; once bound, the item's command receives this tile
-            // itself as its argument.
+            // A tile not bound to a tile view model, or bound to one without a command, ignores
+            // taps; otherwise the item's command receives this tile itself as its argument.
             if (BindingContext != null)
             {
-                (BindingContext as HomePageButtonViewModel).Command.Execute(this);
+                (BindingContext as HomePageButtonViewModel)?.Command?.Execute(this);
             }
         }
        

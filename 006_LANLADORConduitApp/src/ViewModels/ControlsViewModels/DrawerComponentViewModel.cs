@@ -135,8 +135,7 @@ namespace LANLADOR.ConduitApp.ViewModels.ControlsViewModels
 
         public int GetSectionIndex(string sectionId)
         {
-            int sectionIndex = Array.IndexOf(Menus.Where(arg => arg.Tag == sectionId 
-                                                                && arg.IsSectionHeader)
+            int sectionIndex = Array.IndexOf(Menus.Where(arg => arg.IsSectionHeader)
                                                                 .Select((arg) => arg.Tag)
                                                                 .ToArray(), 
                                                                 sectionId);

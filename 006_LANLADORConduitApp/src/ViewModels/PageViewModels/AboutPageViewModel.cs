@@ -168,9 +168,17 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             {
                 File.Delete(destination);
             }
-            // The last argument puts the "Logs" folder itself at the archive root. This call sits
-            // outside any try, so a missing log folder throws out of the async void handler.
-            ZipFile.CreateFromDirectory(source, destination, CompressionLevel.Fastest, true);
+            // The last argument puts the "Logs" folder itself at the archive root. A missing log
+            // folder or an unreadable log file is logged and nothing is e-mailed.
+            try
+            {
+                ZipFile.CreateFromDirectory(source, destination, CompressionLevel.Fastest, true);
+            }
+            catch (Exception e)
+            {
+                global::ConduitApp.App.Logger.Exception("failed to email logs", e);
+                return;
+            }
 
             string Language = "";
             string Name = "";

@@ -182,10 +182,9 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             try
             {
                 Logger.Information("Attempting to pair to device", callerMethodName: nameof(PairDevice));
-                await NavigationService.PushPopup(new PleaseWaitPopup());
-
                 // Set NotGoingBack to true so that we don't try and unregister from UI update messages.
                 NotGoingBack = true;
+                await NavigationService.PushPopup(new PleaseWaitPopup());
 
                 BluetoothDeviceService.StartPairingWithDevice(new BluetoothDevice
                 {
@@ -210,17 +209,21 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
         /// The order matters: paired devices are loaded and shown first, and only then does
         /// discovery start. Discovery clears UnpairedDevices, and its callback checks PairedDevices
         /// to skip units that are already paired. Runs off the UI thread because
-        /// RefreshPairedDevices blocks.
+        /// RefreshPairedDevices blocks. One refresh runs at a time, and the discovery callback
+        /// waits for it, as both work on the same lists.
         /// </summary>
         public void RefreshAllDevices()
         {
             Task.Run(() =>
             {
-                // Load the paired devices
-                RefreshPairedDevices();
-                RefreshUI();
-                // Start looking for unpaired devices
-                RefreshUnPairedDevices();
+                lock (PairedDevices)
+                {
+                    // Load the paired devices
+                    RefreshPairedDevices();
+                    RefreshUI();
+                    // Start looking for unpaired devices
+                    RefreshUnPairedDevices();
+                }
             });
         }
 
@@ -481,13 +484,16 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                 if (Device == null || string.IsNullOrEmpty(Device.Name)) return;
                 // Deduplicates by Name against both lists, so a unit reported twice, or one that
                 // is already paired, adds no row.
-                if (!PairedDevices.Where(d => d.Name == Device.Name).Any() && !UnpairedDevices.Where(d => d.Name == Device.Name).Any())
+                lock (PairedDevices)
                 {
-                    var bvd = new BluetoothDeviceViewAdapter(Device, BluetoothPairedState.NotPaired, PairCommand, DeletePairingCommand);
-                    UnpairedDevices.Add(bvd);
+                    if (!PairedDevices.Where(d => d.Name == Device.Name).Any() && !UnpairedDevices.Where(d => d.Name == Device.Name).Any())
+                    {
+                        var bvd = new BluetoothDeviceViewAdapter(Device, BluetoothPairedState.NotPaired, PairCommand, DeletePairingCommand);
+                        UnpairedDevices.Add(bvd);
 
-                    // refresh the UI
-                    RefreshUI();
+                        // refresh the UI
+                        RefreshUI();
+                    }
                 }
             }
         }

@@ -130,14 +130,14 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             {
                 FS200DevicesSubItems.Add(new HelpPageSubItem(Base64Images.PdfFileIcon, Translations.FS200QuickStartGuide, new Command(() =>
                 {
-                    NavigationService.DisplayRemotePDF(DefaultValues.FS200QuickStartGuideUrlAndroid, "FS200QuickStartGuide.pdf");
+                    NavigationService.DisplayRemotePDF(DefaultValues.FS200QuickStartGuideUrlUWP, "FS200QuickStartGuide.pdf");
                 })));
             }
             if (Device.RuntimePlatform == Device.Android)
             {
                 FS200DevicesSubItems.Add(new HelpPageSubItem(Base64Images.PdfFileIcon, Translations.FS200QuickStartGuide, new Command(() =>
                 {
-                    NavigationService.DisplayRemotePDF(DefaultValues.FS200QuickStartGuideUrlUWP, "FS200QuickStartGuide.pdf");
+                    NavigationService.DisplayRemotePDF(DefaultValues.FS200QuickStartGuideUrlAndroid, "FS200QuickStartGuide.pdf");
                 })));
             }
 
@@ -163,14 +163,14 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             {
                 FS300DevicesSubItems.Add(new HelpPageSubItem(Base64Images.PdfFileIcon, Translations.FS300QuickStartGuide, new Command(() =>
                 {
-                    NavigationService.DisplayRemotePDF(DefaultValues.FS300QuickStartGuideUrlAndroid, "FS300QuickStartGuide.pdf");
+                    NavigationService.DisplayRemotePDF(DefaultValues.FS300QuickStartGuideUrlUWP, "FS300QuickStartGuide.pdf");
                 })));
             }
             if (Device.RuntimePlatform == Device.Android)
             {
                 FS300DevicesSubItems.Add(new HelpPageSubItem(Base64Images.PdfFileIcon, Translations.FS300QuickStartGuide, new Command(() =>
                 {
-                    NavigationService.DisplayRemotePDF(DefaultValues.FS300QuickStartGuideUrlUWP, "FS300QuickStartGuide.pdf");
+                    NavigationService.DisplayRemotePDF(DefaultValues.FS300QuickStartGuideUrlAndroid, "FS300QuickStartGuide.pdf");
                 })));
             }
             HelpListViewItems.Add(new HelpPageItem(Translations.FS300, FS300DevicesSubItems, new Command<object>(ListViewItemExpanded), false));
@@ -264,7 +264,15 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                 File.Delete(destinationArchiveFileName);
 
             // Create the Zip File
-            ZipFile.CreateFromDirectory(sourcePath, destinationArchiveFileName, System.IO.Compression.CompressionLevel.Fastest, true);
+            try
+            {
+                ZipFile.CreateFromDirectory(sourcePath, destinationArchiveFileName, System.IO.Compression.CompressionLevel.Fastest, true);
+            }
+            catch (Exception exp)
+            {
+                App.Logger.Exception("failed to email logs", exp);
+                return;
+            }
 
             // Each field starts empty so that a failed lookup below leaves a blank value in the
             // body instead of stopping the email.

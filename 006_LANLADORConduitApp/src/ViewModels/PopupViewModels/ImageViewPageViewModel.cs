@@ -25,6 +25,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PopupViewModels
             // source is read, so the image can be reloaded after the stream is disposed.
             ImageSource = ImageSource.FromStream(() => new MemoryStream(ImageData));
             ShareTapped = new Command(OnShareTapped);
+            ShareVisible = true;
         }
 
 
