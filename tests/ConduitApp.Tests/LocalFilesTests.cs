@@ -58,11 +58,13 @@ namespace ConduitApp.Tests
             Assert.Equal("trace1", Assert.IsType<ItemListViewItemViewModel>(Assert.Single(((LocalFilesListPageViewModel)Shown.BindingContext).Items)).Name);
         }
 
-        [Fact]
-        public void AnInspectionShowsItsResult()
+        [Theory]
+        [InlineData("SiteA1/A_B_C1")]
+        [InlineData("SiteA1")]
+        public void AnInspectionShowsItsResult(string folder)
         {
-            PutInspection("SiteA1/A_B_C1/A-B-C1_001_2_P", 'P');
-            var inspection = OpenItem("SiteA1", "A_B_C1");
+            PutInspection(folder + "/A-B-C1_001_2_P", 'P');
+            var inspection = OpenItem(folder.Split('/'));
             OnMainThread(() => inspection.OnTap.Execute(inspection));
             WaitFor(() => Shown is InspectionViewPage, "the inspection page");
             var result = (InspectionViewPageViewModel)Shown.BindingContext;
@@ -96,7 +98,8 @@ namespace ConduitApp.Tests
             WaitFor(() => Shown is ImageViewPage, "the image");
             var image = (LANLADOR.ConduitApp.ViewModels.PopupViewModels.ImageViewPageViewModel)Shown.BindingContext;
             Assert.True(image.ShareVisible);
-            Assert.NotNull(image.ShareTapped);
+            OnMainThread(() => image.ShareTapped.Execute(null));
+            WaitFor(() => (Share.LastRequest as ShareFileRequest)?.File.FullPath == Path.Combine(offloaded, "Job", "fiber.jpg"), "the image's share");
         }
 
         [Fact]

@@ -64,9 +64,9 @@ namespace LANLADOR.ConduitApp.Services
                 case InspectionItem inspection:
                     return NavigateTo(new ImageViewPage(inspection.ImageData, inspection.OverlayData, inspection.Name), true);
                 case FiberItem fiber:
-                    return NavigateTo(new ImageViewPage(fiber.ImageData, fiber.Name, fiber.FileName), true);
+                    return NavigateTo(new ImageViewPage(fiber.ImageData, fiber.Name, App.FileService.GetFilePath(fiber)[0]), true);
                 case OverlayItem overlay:
-                    return NavigateTo(new ImageViewPage(overlay.ImageData, overlay.Name, overlay.FileName), true);
+                    return NavigateTo(new ImageViewPage(overlay.ImageData, overlay.Name, App.FileService.GetFilePath(overlay)[0]), true);
                 default:
                     return Task.CompletedTask;
             }

@@ -103,15 +103,14 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                 string project = "";
 
                 // The project is the first path segment. On UWP the separator is a backslash,
-                // otherwise a forward slash. A path with no separator throws, so the labels stay
-                // unset.
+                // otherwise a forward slash; a folder directly under Offloaded is the project itself.
                 if (AppSettings.LastKnownPlatform == "UWP")
                 {
-                    project = item.Folder.RelativePath.Substring(0, item.Folder.RelativePath.IndexOf(@"\"));
+                    project = item.Folder.RelativePath.Split('\\')[0];
                 }
                 else
                 {
-                    project = item.Folder.RelativePath.Substring(0, item.Folder.RelativePath.IndexOf("/"));
+                    project = item.Folder.RelativePath.Split('/')[0];
                 }
 
                 FiberNumber = $"{LANLADOR.AppKit.Core.Resources.Translations.FiberNumber}: " + fiberNumber;
