@@ -204,7 +204,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                 for (int i = 0; i < Items.Count; i++)
                 {
                     var tempFolder = Items[i] as FolderListViewItemViewModel;
-                    if (tempFolder != null && (args.ContainingFolder.RelativePath + "/").StartsWith(tempFolder.Folder.RelativePath + "/"))
+                    if (tempFolder != null && (args.ContainingFolder.RelativePath + System.IO.Path.DirectorySeparatorChar).StartsWith(tempFolder.Folder.RelativePath + System.IO.Path.DirectorySeparatorChar))
                     {
                         Logger.Information($"File added to contained folder named  {tempFolder.Folder.RelativePath}");
                         tempFolder.Refresh();
@@ -238,7 +238,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                 for (int i = 0; i < Items.Count; i++)
                 {
                     var tempFolder = Items[i] as FolderListViewItemViewModel;
-                    if (tempFolder != null && (args.ContainingFolder.RelativePath + "/").StartsWith(tempFolder.Folder.RelativePath + "/"))
+                    if (tempFolder != null && (args.ContainingFolder.RelativePath + System.IO.Path.DirectorySeparatorChar).StartsWith(tempFolder.Folder.RelativePath + System.IO.Path.DirectorySeparatorChar))
                     {
                         Logger.Information($"File deleted message found the item in a contained folder attempting to refresh the contained item count.");
                         tempFolder.Refresh();

@@ -229,7 +229,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                         FolderListViewItemViewModel folderItem = this.Items[i] as FolderListViewItemViewModel;
                         // The folder that is the event's folder or holds it is refreshed, and the
                         // loop stops there.
-                        if (folderItem != null && (args.ContainingFolder.RelativePath + "/").StartsWith(folderItem.Folder.RelativePath + "/"))
+                        if (folderItem != null && (args.ContainingFolder.RelativePath + Path.DirectorySeparatorChar).StartsWith(folderItem.Folder.RelativePath + Path.DirectorySeparatorChar))
                         {
                             foundFolder = true;
                             Logger.Information("File added to contained folder named  " + folderItem.Folder.RelativePath, null, nameof(FileAdded));
@@ -284,7 +284,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     for (int i = 0; i < this.Items.Count; i++)
                     {
                         FolderListViewItemViewModel folderItem = this.Items[i] as FolderListViewItemViewModel;
-                        if (folderItem != null && (args.ContainingFolder.RelativePath + "/").StartsWith(folderItem.Folder.RelativePath + "/"))
+                        if (folderItem != null && (args.ContainingFolder.RelativePath + Path.DirectorySeparatorChar).StartsWith(folderItem.Folder.RelativePath + Path.DirectorySeparatorChar))
                         {
                             Logger.Information("File deleted message found the item in a contained folder attempting to refresh the contained item count.", null, nameof(FileDeleted));
                             try
