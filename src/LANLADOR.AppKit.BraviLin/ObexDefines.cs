@@ -3,14 +3,14 @@ namespace LANLADOR.AppKit.BraviLin
     public static class ObexDefines
     {
         // Obex messages
-        public const int OBEX_ABORT = unchecked((byte)0xff);
+        public const int OBEX_ABORT = 0xff;
         public const int OBEX_CONNECT = 0x80;
-        public const int OBEX_DISCONNECT = unchecked((byte)0x81);
+        public const int OBEX_DISCONNECT = 0x81;
         public const int OBEX_PUT = 0x02;
-        public const int OBEX_PUT_END = unchecked((byte)0x82);
-        public const int OBEX_RESPONSE_CONTINUE = unchecked((byte)0x90);
-        public const int OBEX_RESPONSE_OK = unchecked((byte)0xa0);
-        public const int OBEX_RESPONSE_SUCCESS = unchecked((byte)0xa0);
+        public const int OBEX_PUT_END = 0x82;
+        public const int OBEX_RESPONSE_CONTINUE = 0x90;
+        public const int OBEX_RESPONSE_OK = 0xa0;
+        public const int OBEX_RESPONSE_SUCCESS = 0xa0;
 
         // This assumes that the only people using this code are connecting from Android or iOS devices and do not send
         // the connection id or connect bytes.  And based on  our findings with FLEXSCAN, there are no headers either
