@@ -9,7 +9,6 @@ using LANLADOR.AppKit.Core;
 using LANLADOR.AppKit.Core.Helpers;
 using CommonServiceLocator;
 using LANLADOR.AppKit.Core.Interfaces;
-using LANLADOR.AppKit.Core.Interfaces.DataAbstractions;
 using Path = System.IO.Path;
 
 namespace LANLADOR.AppKit.BraviLin
@@ -68,8 +67,8 @@ namespace LANLADOR.AppKit.BraviLin
 
         public int ExtractLengthFromArray(byte[] InputArray, int skip)
         {
-            return ((IReader) new StringIReader(true,
-                ((char) InputArray[skip]).ToString() + ((char) InputArray[skip + 1]).ToString())).ReadUInt16();
+            return new StringIReader(true,
+                ((char) InputArray[skip]).ToString() + ((char) InputArray[skip + 1]).ToString()).ReadUInt16();
         }
 
        public void ResetReceiver()
