@@ -112,10 +112,8 @@ namespace LANLADOR.AppKit.BraviLin.Devices
 #pragma warning disable 4014
                     Task.Run(() =>
                     {
-                        var job = "JobName";
-                        var route = "RouteName";
-                        e.Job = job;
-                        e.Route = route;
+                        e.Job = "JobName";
+                        e.Route = "RouteName";
                         e.DeviceOffloading = this;
                         Messenger.Send(new FilesOffloadedMessage() { Files = files });
                     });
