@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace LANLADOR.AppKit.Core.Models
 {
@@ -46,7 +45,7 @@ namespace LANLADOR.AppKit.Core.Models
 		public override string ToString ()
 		{
 			string levelString = "<" + Type.ToString() + ">";
-            string posString = $"[{AssemblyName}" + ":" + $"{ClassName}:{MethodName}]";
+            string posString = $"[{AssemblyName}:{ClassName}:{MethodName}]";
             // 12-hour clock with AM/PM. The stack trace is appended on its own line only for
             // EXCEPTION entries.
             return ApplicationName + " - " + TimeStamp.ToString("MM/dd/yyyy hh:mm:ss.fff tt") + " " + levelString + posString + " " + Message + (Type == LogType.EXCEPTION ? "\n" + Stacktrace : "");
