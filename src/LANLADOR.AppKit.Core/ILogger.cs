@@ -1,4 +1,3 @@
-using CommonServiceLocator;
 using System;
 using System.Runtime.CompilerServices;
 
