@@ -642,7 +642,7 @@ namespace LANLADOR.AppKit.BTClassic
             }
         }
 
-        private void OnBluetoothDisabled(object sender, EventArgs device)
+        private void OnBluetoothDisabled(object sender, EventArgs e)
         {
             // The guard makes the disabled messages go out once per ON-to-OFF change, even if the
             // event repeats.
@@ -657,7 +657,7 @@ namespace LANLADOR.AppKit.BTClassic
             }
         }
 
-        private void OnBluetoothEnabled(object sender, EventArgs device)
+        private void OnBluetoothEnabled(object sender, EventArgs e)
         {
             if (BluetoothAdapterState == BluetoothState.OFF)
             {
