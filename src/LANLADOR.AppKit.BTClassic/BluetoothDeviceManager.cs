@@ -248,9 +248,9 @@ namespace LANLADOR.AppKit.BTClassic
                     {
                         // This is the first entry of the already filtered, current paired list.
                         // The device that was just removed cannot be in that list.
-                        removedDevice = currentDevices[0];
-                        Logger.Information($"Previously selected device has been un-paired, switching to: {removedDevice.Name}:{removedDevice.Address}");
-                        return removedDevice;
+                        var nextDevice = currentDevices[0];
+                        Logger.Information($"Previously selected device has been un-paired, switching to: {nextDevice.Name}:{nextDevice.Address}");
+                        return nextDevice;
                     }
                     // No other devices to connect to, so return null and we'll start a disconnected session...
                     return null;
