@@ -21,7 +21,7 @@ namespace LANLADOR.AppKit.BTClassic.Abstracts
         event EventHandler BluetoothEnabled;
         
         /// <summary>
-        /// Raised when the pairing state changes: old state is second argument and new state is third
+        /// Raised when the pairing state changes: new state is second argument and old state is third
         /// </summary>
         event EventHandler<Tuple<BluetoothDevice, BluetoothBondState, BluetoothBondState>> DeviceBondStateChanged;
 
