@@ -17,20 +17,20 @@ namespace LANLADOR.AppKit.aeRosLink.Services
 
         private readonly ILogger _logger;
         private readonly IAppSettings _appSettings;
-        private readonly IAerosLinkAuthClient _aserosLinkAuthClient;
+        private readonly IAerosLinkAuthClient _aerosLinkAuthClient;
 
         public AerosLinkVersionService(ILogger logger, IAppSettings appSettings, IAerosLinkAuthClient aerosLinkAuthClient)
         {
             _myType = GetType();
             _logger = logger;
             _appSettings = appSettings;
-            _aserosLinkAuthClient = aerosLinkAuthClient;
+            _aerosLinkAuthClient = aerosLinkAuthClient;
         }
         #endregion
 
         public async Task<bool> IsAppVersionValid(CancellationToken cancellationToken = default)
         {
-            return await _aserosLinkAuthClient.CheckVersionValidity(_appSettings.ApplicationNameKey, _appSettings.VersionNumber, cancellationToken);
+            return await _aerosLinkAuthClient.CheckVersionValidity(_appSettings.ApplicationNameKey, _appSettings.VersionNumber, cancellationToken);
         }
     }
 }
