@@ -37,7 +37,7 @@ namespace LANLADOR.AppKit.aeRosLink.Clients
         private readonly IHttpClientHandlerProvider HttpClientHandlerProvider;
         private readonly ILogger Logger;
 
-        private WebDavClientParams UnderlyingCientParams;
+        private WebDavClientParams UnderlyingClientParams;
         private WebDavClient UnderlyingClient;
         private string UnderlyingURI;
 
@@ -223,7 +223,7 @@ namespace LANLADOR.AppKit.aeRosLink.Clients
         {
             UnderlyingURI = baseUrl;
 
-            UnderlyingCientParams = new WebDavClientParams
+            UnderlyingClientParams = new WebDavClientParams
             {
                 BaseAddress = new Uri(UnderlyingURI),
                 DefaultRequestHeaders = new Dictionary<string, string>
@@ -232,20 +232,20 @@ namespace LANLADOR.AppKit.aeRosLink.Clients
                 },
             };
 
-            UnderlyingClient = new WebDavClient(ConfigureHttpClient(UnderlyingCientParams));
+            UnderlyingClient = new WebDavClient(ConfigureHttpClient(UnderlyingClientParams));
         }
 
         public void Init(string baseUrl, string username, string password)
         {
             UnderlyingURI = baseUrl;
 
-            UnderlyingCientParams = new WebDavClientParams
+            UnderlyingClientParams = new WebDavClientParams
             {
                 BaseAddress = new Uri(UnderlyingURI),
                 Credentials = new NetworkCredential(username, password)
             };
 
-            UnderlyingClient = new WebDavClient(ConfigureHttpClient(UnderlyingCientParams));
+            UnderlyingClient = new WebDavClient(ConfigureHttpClient(UnderlyingClientParams));
 
         }
         /// <summary>
