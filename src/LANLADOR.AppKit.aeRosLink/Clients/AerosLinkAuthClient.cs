@@ -113,7 +113,6 @@ namespace LANLADOR.AppKit.aeRosLink.Clients
             }
             catch (LANLADORApiRequestFailedException fe) when (fe.Exception is HttpRequestException)
             {
-                var responseBody = fe.JsonMessage;
                 _logger.Exception("HTTP request exception caught while signing up new user.", fe.InnerException, _myType, nameof(SignUpAerosDrive));
 
                 return new AerosLinkSignUpResponse

@@ -40,9 +40,7 @@ namespace LANLADOR.AppKit.aeRosLink.Clients
 
                 _logger.Debug($"Retrieving updated list of user folders from url={driveUrl}", _myType, nameof(GetOrganizations));
 
-                var result = await _restClient.GetAsync<List<AerosLinkOrganization>>(driveUrl, token, cancellationToken, timeout: 100_000, requireAuth: true);
-
-                return result;
+                return await _restClient.GetAsync<List<AerosLinkOrganization>>(driveUrl, token, cancellationToken, timeout: 100_000, requireAuth: true);
             }
             catch (Exception e)
             {
