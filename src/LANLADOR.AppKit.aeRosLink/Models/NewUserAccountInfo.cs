@@ -7,7 +7,7 @@ namespace LANLADOR.AppKit.aeRosLink.Models
     {
         public string Email { get; set; }
 
-        // Do not log the passwordString, or at least, NEVER log it "in the clear".
+        // Do not log the password, or at least, NEVER log it "in the clear".
         public string Password { get; set; }
 
         public string FirstName { get; set; }

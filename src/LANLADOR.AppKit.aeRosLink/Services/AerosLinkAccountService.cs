@@ -45,7 +45,7 @@ namespace LANLADOR.AppKit.aeRosLink.Services
         #endregion
 
         #region Account Properties
-        private const int ORG_CACHE_REFRESH_TIME_MS = 60000; // The number of ticks before refreshing the aerosLink organizations list.
+        private const int ORG_CACHE_REFRESH_TIME_MS = 60000; // The number of milliseconds before refreshing the aerosLink organizations list.
         private List<AerosLinkOrganization> _orgCache;
         private DateTime _orgCacheRefreshTime = DateTime.MinValue;
 
