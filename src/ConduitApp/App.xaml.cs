@@ -308,9 +308,7 @@ namespace ConduitApp
             // Every launch writes false here, whatever value was stored before.
             AppSettings.DarkMode = false;
 
-            var nav = new MainFlyoutPage();
-
-            MainPage = nav;
+            MainPage = new MainFlyoutPage();
 
             // Keeps a static reference to the root flyout page so code without an App instance can
             // reach it.
