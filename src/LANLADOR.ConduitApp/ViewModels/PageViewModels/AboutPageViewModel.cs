@@ -92,7 +92,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                         popup.Show();
                         // The popup result replaces the chosen value; an empty or blank result
                         // makes the main-thread step below do nothing.
-                        value = (((GatherThroughPopupOkCancelPopup)popup).BindingContext as GatherThroughPopupOkCancelPopupViewModel).Result;
+                        value = (popup.BindingContext as GatherThroughPopupOkCancelPopupViewModel).Result;
                     }
                     // Collection and property changes are sent back to the main thread because the
                     // UI is bound to them.
