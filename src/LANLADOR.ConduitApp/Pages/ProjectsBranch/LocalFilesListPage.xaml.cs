@@ -214,9 +214,9 @@ namespace LANLADOR.ConduitApp.Pages.ProjectsBranch
             uploadEZDriveIcon.VerticalOptions = LayoutOptions.FillAndExpand;
 
             //Tap gesture
-            var retryTap = new TapGestureRecognizer();
-            retryTap.SetBinding(TapGestureRecognizer.CommandProperty, "SyncAllTapped");
-            uploadEZDriveIcon.GestureRecognizers.Add(retryTap);
+            var uploadEZDriveIconTap = new TapGestureRecognizer();
+            uploadEZDriveIconTap.SetBinding(TapGestureRecognizer.CommandProperty, "SyncAllTapped");
+            uploadEZDriveIcon.GestureRecognizers.Add(uploadEZDriveIconTap);
 
             grid.Children.Add(uploadEZDriveIcon);
             Grid.SetColumn(uploadEZDriveIcon, 3);
@@ -232,9 +232,9 @@ namespace LANLADOR.ConduitApp.Pages.ProjectsBranch
             helpHeaderImage.VerticalOptions = LayoutOptions.FillAndExpand;
 
             //Tap gesture
-            var planListTap = new TapGestureRecognizer();
-            planListTap.SetBinding(TapGestureRecognizer.CommandProperty, "HelpTapped");
-            helpHeaderImage.GestureRecognizers.Add(planListTap);
+            var helpHeaderImageTap = new TapGestureRecognizer();
+            helpHeaderImageTap.SetBinding(TapGestureRecognizer.CommandProperty, "HelpTapped");
+            helpHeaderImage.GestureRecognizers.Add(helpHeaderImageTap);
 
             grid.Children.Add(helpHeaderImage);
             Grid.SetColumn(helpHeaderImage, 3);
@@ -284,9 +284,9 @@ namespace LANLADOR.ConduitApp.Pages.ProjectsBranch
             noFilesListIconImage.VerticalOptions = LayoutOptions.FillAndExpand;
 
             //Tap gesture
-            var selectEachTap = new TapGestureRecognizer();
-            selectEachTap.SetBinding(TapGestureRecognizer.CommandProperty, "CancelTapped");
-            noFilesListIconImage.GestureRecognizers.Add(selectEachTap);
+            var noFilesListIconImageTap = new TapGestureRecognizer();
+            noFilesListIconImageTap.SetBinding(TapGestureRecognizer.CommandProperty, "CancelTapped");
+            noFilesListIconImage.GestureRecognizers.Add(noFilesListIconImageTap);
 
             outterGrid.Children.Add(noFilesListIconImage);
             Grid.SetRow(noFilesListIconImage, 1);
