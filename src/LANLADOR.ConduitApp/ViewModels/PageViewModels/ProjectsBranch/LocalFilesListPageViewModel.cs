@@ -255,10 +255,10 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
             {
                 for (int i = 0; i < this.Items.Count; i++)
                 {
-                    ItemListViewItemViewModel itemlistiem = this.Items[i] as ItemListViewItemViewModel;
-                    if (itemlistiem != null)
+                    ItemListViewItemViewModel fileItem = this.Items[i] as ItemListViewItemViewModel;
+                    if (fileItem != null)
                     {
-                        if (itemlistiem.Item.Name == args.ItemName || itemlistiem.Item.Name == Path.GetFileNameWithoutExtension(args.ItemName))
+                        if (fileItem.Item.Name == args.ItemName || fileItem.Item.Name == Path.GetFileNameWithoutExtension(args.ItemName))
                         {
                             try
                             {
