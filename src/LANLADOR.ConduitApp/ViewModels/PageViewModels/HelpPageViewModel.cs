@@ -387,7 +387,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             {
                 // Embedded resource names must match the assembly's resource namespace and file
                 // names exactly, and list order is the order of the carousel pages.
-                List<string> list1 = new List<string>()
+                List<string> androidImages = new List<string>()
                 {
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.InspectionCarousel.Android.InspectionBTImage1.jpg",
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.InspectionCarousel.Android.InspectionBTImage2.jpg",
@@ -400,11 +400,11 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.InspectionCarousel.Android.InspectionBTImage9.jpg"
                 };
 
-                ShowImagesInCarousel(list1, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
+                ShowImagesInCarousel(androidImages, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
             }
             else
             {
-                List<string> list2 = new List<string>()
+                List<string> iOSImages = new List<string>()
                 {
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.InspectionCarousel.iOS.InspectionBTImage1.jpg",
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.InspectionCarousel.iOS.InspectionBTImage2.jpg",
@@ -417,7 +417,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.InspectionCarousel.iOS.InspectionBTImage9.jpg"
                 };
 
-                ShowImagesInCarousel(list2, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
+                ShowImagesInCarousel(iOSImages, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
             }
         }
 
@@ -455,7 +455,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
         {
             if (BluetoothDeviceService.SupportsPairing)
             {
-                List<string> list1 = new List<string>()
+                List<string> androidImages = new List<string>()
                 {
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.FlexScanCarousel.Android.FlexScanBTImage1.jpg",
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.FlexScanCarousel.Android.FlexScanBTImage2.jpg",
@@ -467,11 +467,11 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.FlexScanCarousel.Android.FlexScanBTImage8.jpg"
                 };
 
-                ShowImagesInCarousel(list1, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
+                ShowImagesInCarousel(androidImages, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
             }
             else
             {
-                List<string> list2 = new List<string>()
+                List<string> iOSImages = new List<string>()
                 {
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.FlexScanCarousel.iOS.FlexScanBTImage1.jpg",
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.FlexScanCarousel.iOS.FlexScanBTImage2.jpg",
@@ -483,7 +483,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                     "LANLADOR.ConduitApp.Resources.EmbeddedImages.FlexScanCarousel.iOS.FlexScanBTImage8.jpg"
                 };
 
-                ShowImagesInCarousel(list2, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
+                ShowImagesInCarousel(iOSImages, LANLADOR.AppKit.Core.Resources.Translations.BluetoothPairingHelp);
             }
         }
 
