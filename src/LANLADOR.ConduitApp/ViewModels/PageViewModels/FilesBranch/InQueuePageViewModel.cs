@@ -166,17 +166,17 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                     //Count folders items
                     if (model is FolderListViewItemViewModel)
                     {
-                        var temp = model as FolderListViewItemViewModel;
-                        if (temp.Selected)
+                        var folder = model as FolderListViewItemViewModel;
+                        if (folder.Selected)
                         {
-                            selectedCount += temp.Folder.NumberOfItems;
+                            selectedCount += folder.Folder.NumberOfItems;
                         }
                     }
                     //count root items
                     else if (model is ItemListViewItemViewModel)
                     {
-                        var temp = model as ItemListViewItemViewModel;
-                        if (temp.Selected)
+                        var item = model as ItemListViewItemViewModel;
+                        if (item.Selected)
                         {
                             selectedCount++;
                         }
