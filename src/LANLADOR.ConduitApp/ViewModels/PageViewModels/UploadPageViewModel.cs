@@ -334,8 +334,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                     {
                         Logger.Information("The user has not yet accepted the terms of use. popping that up now", null, nameof(OnAppearing));
 
-                        var TheTermsOfUse = new TermsOfUsePopup();
-                        TheTermsOfUse.Show();
+                        var termsOfUsePopup = new TermsOfUsePopup();
+                        termsOfUsePopup.Show();
 
                         // Checked again after Show. If the terms are still not accepted, the app
                         // closes only when the page is still showing.
@@ -383,13 +383,13 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                             BluetoothDeviceManager.UpdateBluetoothAdapterState(true);
                             try
                             {
-                                var trytoFindDevice = BluetoothDeviceManager.GetPairedBraviLin();
+                                var pairedDevices = BluetoothDeviceManager.GetPairedBraviLin();
                                 // Blocks the background thread until the list of paired devices is
                                 // returned.
-                                trytoFindDevice.Wait();
+                                pairedDevices.Wait();
                                 // The prompt is shown only when no paired devices are found. Any
                                 // exception from the lookup is swallowed and no prompt appears.
-                                if (trytoFindDevice.Result.Count == 0)
+                                if (pairedDevices.Result.Count == 0)
                                 {
                                     // The user does not have any devices paired.
                                     Logger.Information("We didn't find any LANLADOR paired devices on android/UWP so we are prompting the user to navigate to the devices page.", null, nameof(OnAppearing));
@@ -545,9 +545,9 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             // action as tapping the Bluetooth grid.
             if (BluetoothDeviceService.SupportsPairing)
             {
-                DialogService.ShowMessage(Translations.NoPairedLANLADORDeviceDetectedWouldYouLikeToPairOne, Translations.NoDeviceSelectedTitle, Translations.Text_Yes, Translations.Text_No, s =>
+                DialogService.ShowMessage(Translations.NoPairedLANLADORDeviceDetectedWouldYouLikeToPairOne, Translations.NoDeviceSelectedTitle, Translations.Text_Yes, Translations.Text_No, yesClicked =>
                 {
-                    if (s)
+                    if (yesClicked)
                     {
                         BluetoothGridTapped.Execute(null);
                     }
