@@ -158,7 +158,6 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.LoginBranch
             {
                 if (await AerosLinkAccountService.SignIn(emailAddress, Password))
                 {
-                    var token = AppSettings.AuthenticationToken;
                     return true;
                 }
             }
@@ -187,9 +186,9 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.LoginBranch
                 {
                     ToastNotificationService.Notify(Translations.SendingRequest);
 
-                    var DeleteAccountResult = await AerosLinkAccountService.DeleteAccount();
+                    var deleteAccountResult = await AerosLinkAccountService.DeleteAccount();
 
-                    if (DeleteAccountResult)
+                    if (deleteAccountResult)
                     {
                         Logger.Information("Successfully sent the Delete account request", null, nameof(DeleteAccount));
                         ToastNotificationService.Notify(Translations.AccountDeleteSent);
@@ -199,9 +198,9 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.LoginBranch
                         ToastNotificationService.Notify(Translations.AccountDeleteFailed);
                     }
                 }
-                catch (AggregateException w)
+                catch (AggregateException ex)
                 {
-                    Logger.Error($"Aggregate Error trying to delete the account:{w.Flatten()}");
+                    Logger.Error($"Aggregate Error trying to delete the account:{ex.Flatten()}");
                     ToastNotificationService.Notify(Translations.AccountDeleteFailed);
                 }
                 catch (LANLADORApiRequestFailedException e)
