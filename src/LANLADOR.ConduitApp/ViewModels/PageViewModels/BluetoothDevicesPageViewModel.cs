@@ -446,17 +446,17 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
         /// Device discovered callback.
         /// This is called on a background thread.
         /// </summary>
-        /// <param name="Device">Device.</param>
-        /// <param name="DiscoveryCompleted">If set to <c>true</c> discovery completed.</param>
-        private void DeviceDiscovered(BluetoothDevice Device, bool DiscoveryCompleted)
+        /// <param name="device">Device.</param>
+        /// <param name="discoveryCompleted">If set to <c>true</c> discovery completed.</param>
+        private void DeviceDiscovered(BluetoothDevice device, bool discoveryCompleted)
         {
-            if (Device != null && !string.IsNullOrEmpty(Device.Name))
+            if (device != null && !string.IsNullOrEmpty(device.Name))
             {
-                Logger.Information($"Device Discovered! name is:{Device.Name}", callerMethodName: nameof(DeviceDiscovered));
+                Logger.Information($"Device Discovered! name is:{device.Name}", callerMethodName: nameof(DeviceDiscovered));
             }
 
             // Check to see if we have completed discovery
-            if (DiscoveryCompleted)
+            if (discoveryCompleted)
             {
                 Logger.Information("Discovery finished", callerMethodName: nameof(DeviceDiscovered));
 
@@ -481,15 +481,15 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
             else
             {
                 // we have a device populate it in the list view
-                if (Device == null || string.IsNullOrEmpty(Device.Name)) return;
+                if (device == null || string.IsNullOrEmpty(device.Name)) return;
                 // Deduplicates by Name against both lists, so a unit reported twice, or one that
                 // is already paired, adds no row.
                 lock (PairedDevices)
                 {
-                    if (!PairedDevices.Where(d => d.Name == Device.Name).Any() && !UnpairedDevices.Where(d => d.Name == Device.Name).Any())
+                    if (!PairedDevices.Where(d => d.Name == device.Name).Any() && !UnpairedDevices.Where(d => d.Name == device.Name).Any())
                     {
-                        var bvd = new BluetoothDeviceViewAdapter(Device, BluetoothPairedState.NotPaired, PairCommand, DeletePairingCommand);
-                        UnpairedDevices.Add(bvd);
+                        var deviceAdapter = new BluetoothDeviceViewAdapter(device, BluetoothPairedState.NotPaired, PairCommand, DeletePairingCommand);
+                        UnpairedDevices.Add(deviceAdapter);
 
                         // refresh the UI
                         RefreshUI();
