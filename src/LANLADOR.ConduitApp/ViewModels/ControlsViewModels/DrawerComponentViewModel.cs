@@ -135,11 +135,10 @@ namespace LANLADOR.ConduitApp.ViewModels.ControlsViewModels
 
         public int GetSectionIndex(string sectionId)
         {
-            int sectionIndex = Array.IndexOf(Menus.Where(arg => arg.IsSectionHeader)
+            return Array.IndexOf(Menus.Where(arg => arg.IsSectionHeader)
                                                                 .Select((arg) => arg.Tag)
                                                                 .ToArray(), 
                                                                 sectionId);
-            return sectionIndex;
         }
 
         public void HideMenu(string menuId)
