@@ -283,8 +283,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PopupViewModels
             // Splitting and rejoining drops every delimiter. RemoveEmptyEntries means a string
             // made only of delimiters becomes empty, which the Save check then rejects as blank.
             string[] tags = s.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
-            s = string.Join("", tags);
-            return s;
+            return string.Join("", tags);
         }
 
         # endregion
