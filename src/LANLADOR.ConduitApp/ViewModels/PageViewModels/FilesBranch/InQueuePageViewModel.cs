@@ -424,12 +424,12 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.FilesBranch
                 }
                 folder.Refresh();
             }
-            var item1 = obj as ItemListViewItemViewModel;
-            if (item1 != null)
+            var fileItem = obj as ItemListViewItemViewModel;
+            if (fileItem != null)
             {
                 Logger.UserInteraction("User tapped the Cancel sync button on a item");
-                AerosLinkFileService.UnMarkItemForUpload(item1.Item);
-                item1.RefreshMarked();
+                AerosLinkFileService.UnMarkItemForUpload(fileItem.Item);
+                fileItem.RefreshMarked();
             }
             //Refresh so that the now unmarked files disappear from the queue
             Refresh();
