@@ -522,8 +522,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     var foldersToUnmark = FileService.GetFolders(folderItem.Folder);
                     foreach (var folder in foldersToUnmark)
                     {
-                        var itemsToUnmark2 = FileService.GetAllItems(folder);
-                        foreach (var item in itemsToUnmark2)
+                        var subfolderItemsToUnmark = FileService.GetAllItems(folder);
+                        foreach (var item in subfolderItemsToUnmark)
                         {
                             AerosLinkFileService.UnMarkItemForUpload(item);
                         }
@@ -541,8 +541,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     var folders = FileService.GetFolders(folderItem.Folder);
                     foreach (var folder in folders)
                     {
-                        var items2 = FileService.GetAllItems(folder);
-                        foreach (var item in items2)
+                        var subfolderItems = FileService.GetAllItems(folder);
+                        foreach (var item in subfolderItems)
                         {
                             AerosLinkFileService.MarkItemForUpload(item);
                         }
