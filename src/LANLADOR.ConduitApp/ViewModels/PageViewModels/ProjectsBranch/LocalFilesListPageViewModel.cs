@@ -255,10 +255,10 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
             {
                 for (int i = 0; i < this.Items.Count; i++)
                 {
-                    ItemListViewItemViewModel itemlistiem = this.Items[i] as ItemListViewItemViewModel;
-                    if (itemlistiem != null)
+                    ItemListViewItemViewModel fileItem = this.Items[i] as ItemListViewItemViewModel;
+                    if (fileItem != null)
                     {
-                        if (itemlistiem.Item.Name == args.ItemName || itemlistiem.Item.Name == Path.GetFileNameWithoutExtension(args.ItemName))
+                        if (fileItem.Item.Name == args.ItemName || fileItem.Item.Name == Path.GetFileNameWithoutExtension(args.ItemName))
                         {
                             try
                             {
@@ -522,8 +522,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     var foldersToUnmark = FileService.GetFolders(folderItem.Folder);
                     foreach (var folder in foldersToUnmark)
                     {
-                        var itemsToUnmark2 = FileService.GetAllItems(folder);
-                        foreach (var item in itemsToUnmark2)
+                        var subfolderItemsToUnmark = FileService.GetAllItems(folder);
+                        foreach (var item in subfolderItemsToUnmark)
                         {
                             AerosLinkFileService.UnMarkItemForUpload(item);
                         }
@@ -541,8 +541,8 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels.ProjectsBranch
                     var folders = FileService.GetFolders(folderItem.Folder);
                     foreach (var folder in folders)
                     {
-                        var items2 = FileService.GetAllItems(folder);
-                        foreach (var item in items2)
+                        var subfolderItems = FileService.GetAllItems(folder);
+                        foreach (var item in subfolderItems)
                         {
                             AerosLinkFileService.MarkItemForUpload(item);
                         }
