@@ -9,7 +9,7 @@ namespace LANLADOR.ConduitApp.Classes
     public static class PasswordChecker
     {
         private const int PASSWORD_MIN_LENGTH = 6;
-        private const int PASSWROD_MAX_LENGTH = 16;
+        private const int PASSWORD_MAX_LENGTH = 16;
 
         private static List<CharacterSequence> Sequences = new List<CharacterSequence>
         {
@@ -64,7 +64,7 @@ namespace LANLADOR.ConduitApp.Classes
             complexity += Password.Count(c => !char.IsLetterOrDigit(c)) < 1 ? 0 : 1;
 
             if (Password.Length <= 0 || complexity < 3 || Password.Contains(' ') ||
-                Password.Length < PASSWORD_MIN_LENGTH || Password.Length > PASSWROD_MAX_LENGTH)
+                Password.Length < PASSWORD_MIN_LENGTH || Password.Length > PASSWORD_MAX_LENGTH)
                 return false;
             
             // Matches four or more of the same character in a row, for example "aaaa".

@@ -6,7 +6,7 @@ namespace LANLADOR.ConduitApp.Behaviors.EntryValidators
     public class PasswordMinLengthValidator : Behavior<Entry>
     {
         private const int PASSWORD_MIN_LENGTH = 6;
-        private const int PASSWROD_MAX_LENGTH = 16;
+        private const int PASSWORD_MAX_LENGTH = 16;
         
         public static readonly BindableProperty IsValidProperty = BindableProperty.Create(
             "IsValid", typeof(bool), typeof(PasswordMinLengthValidator), false, BindingMode.TwoWay);
@@ -37,7 +37,7 @@ namespace LANLADOR.ConduitApp.Behaviors.EntryValidators
         /// </summary>
         private void Bindable_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (e.NewTextValue?.Length >= 6 && e.NewTextValue?.Length <= PASSWROD_MAX_LENGTH)
+            if (e.NewTextValue?.Length >= PASSWORD_MIN_LENGTH && e.NewTextValue?.Length <= PASSWORD_MAX_LENGTH)
             {
                 this.IsValid = true;
             }
