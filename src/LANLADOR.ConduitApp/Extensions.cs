@@ -14,7 +14,7 @@ namespace LANLADOR.ConduitApp
             // Maps each drawer menu entry to its navigation key. Any value not listed, including
             // one added to the enum later, yields an empty string, so callers must handle "" as
             // "no page".
-            var str = value switch
+            return value switch
             {
                 DrawMenuEnum.Home => PageKey.HomePageUrl,
                 DrawMenuEnum.DeleteAccount =>PageKey.DeleteAccountPage,
@@ -26,8 +26,6 @@ namespace LANLADOR.ConduitApp
                 DrawMenuEnum.ChangeOrganization => PageKey.OrganizationPageUrl,
                 _ => "",
             };
-
-            return str;
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace LANLADOR.ConduitApp.Classes
                 }
                 // The stored length includes its own two bytes; a length field of 0x0010 gives 14
                 // bytes of text.
-                int zoneInfoSize = (int)BitConverter.ToUInt16(new byte[] { data[i + 3], data[i + 2] }, 0) - 2;
+                int zoneInfoSize = BitConverter.ToUInt16(new byte[] { data[i + 3], data[i + 2] }, 0) - 2;
                 byte firstChar = data[i + 4 + zoneInfoSize];
                 byte secondChar = data[i + 6 + zoneInfoSize];
                 // When the byte after the text is not 0xFF but the byte two further on is, the

@@ -23,14 +23,10 @@ namespace LANLADOR.ConduitApp.Controls
 
             // An unset WidthRequest or HeightRequest is -1, so the > 0 checks apply only explicit
             // requests.
-            var WidthRequest = (double)base.WidthRequest;
-
             if (WidthRequest > 0)
             {
                 totalRequest.Width = WidthRequest;
             }
-
-            var HeightRequest = (double)base.HeightRequest;
 
             if (HeightRequest > 0)
             {
