@@ -326,11 +326,10 @@ namespace LANLADOR.ConduitApp.Classes.Generators
             {
                 title.BackgroundPaint = new SKPaint() { Color = SKColors.Gray };
             }
-            var table = new AutoWidthColumn()
+            return new AutoWidthColumn()
             {
                 Rows = { title }
             };
-            return table;
         }
 
         /// <summary>

@@ -127,7 +127,6 @@ namespace LANLADOR.ConduitApp.Classes.Generators.Helpers
                     // draw new bitmap
                     using (SKImage scaledImage = SKImage.FromBitmap(scaledBitmap))
                     {
-                        var sscaledImage = scaledImage.Encode(SKEncodedImageFormat.Png, 100);
                         canvas.DrawImage(scaledImage, rect.Left, rect.Top);
                     }
                 }
