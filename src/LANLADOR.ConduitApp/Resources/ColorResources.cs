@@ -15,7 +15,7 @@ namespace LANLADOR.ConduitApp.Resources
         public static Color BaseColor { get { return App.AppSettings.DarkMode ? DarkModeBaseColor : LightModeBaseColor; } }
         public static Color DarkerColor { get { return App.AppSettings.DarkMode ? DarkModeDarkerColor : LightModeDarkerColor; } }
         public static Color DarkestColor { get { return App.AppSettings.DarkMode ? DarkModeDarkestColor : LightModeDarkestColor; } }
-        public static Color Gray { get { return App.AppSettings.DarkMode ? DarkmodeGray : LightModeGray; } }
+        public static Color Gray { get { return App.AppSettings.DarkMode ? DarkModeGray : LightModeGray; } }
         public static Color Green { get { return App.AppSettings.DarkMode ? DarkModeGreen : LightModeGreen; } }
         public static Color HighlightColor { get { return App.AppSettings.DarkMode ? DarkModeHighlightColor : LightModeHighlightColor; } }
         public static Color LighterColor { get { return App.AppSettings.DarkMode ? DarkModeLighterColor : LightModeLighterColor; } }
@@ -52,11 +52,7 @@ namespace LANLADOR.ConduitApp.Resources
         /// </summary>
         private static readonly Color DarkModeDarkerColor = Color.FromRgb(195, 195, 195);
         private static readonly Color DarkModeDarkestColor = Color.FromRgb(220, 220, 220);
-        /// <summary>
-        /// DarkmodeGray is spelled with a lower-case m, unlike the other dark fields; search for it
-        /// by this exact name.
-        /// </summary>
-        private static readonly Color DarkmodeGray = Color.FromRgb(100,100,100);
+        private static readonly Color DarkModeGray = Color.FromRgb(100,100,100);
         private static readonly Color DarkModeGreen = Color.FromRgb(  0, 153, 0);
         private static readonly Color DarkModeHighlightColor = Color.FromRgb(180, 180, 180);
         private static readonly Color DarkModeLighterColor = Color.FromRgb(45, 45, 45);
