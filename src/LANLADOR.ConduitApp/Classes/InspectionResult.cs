@@ -13,8 +13,8 @@ namespace LANLADOR.ConduitApp.Classes
         {
             EndfaceJPGImageBytes = new byte[data.Length];
             Buffer.BlockCopy(data, 0, EndfaceJPGImageBytes, 0, data.Length);
-            EndFacePNGImageBytes = new byte[gifData.Length];
-            Buffer.BlockCopy(gifData, 0, EndFacePNGImageBytes, 0, gifData.Length);
+            EndFaceGIFImageBytes = new byte[gifData.Length];
+            Buffer.BlockCopy(gifData, 0, EndFaceGIFImageBytes, 0, gifData.Length);
             ZoneInfo = ParseZoneInfo(zoneInfo);
             // With no standard the result is shown as 'N'. Otherwise the first character of the
             // overall result is used, and an empty one throws.
@@ -28,7 +28,7 @@ namespace LANLADOR.ConduitApp.Classes
 
         public byte[] EndfaceJPGImageBytes { get; }
 
-        public byte[] EndFacePNGImageBytes { get; }
+        public byte[] EndFaceGIFImageBytes { get; }
 
         public char Passed { get; }
 
