@@ -57,7 +57,7 @@ namespace LANLADOR.ConduitApp.Services
         /// </summary>
         public void Init()
         {
-            Messenger.Register<FileOffloadedMessage>(this, FilesoffloadedFromDeviceThatHandlesNaming);
+            Messenger.Register<FileOffloadedMessage>(this, FilesOffloadedFromDeviceThatHandlesNaming);
             Messenger.Register<Lanlador.BraviLin.Messages.FilesOffloadedMessage>(this, FilesOffloadedFromDeviceThatDoesntHandleNaming);
             Messenger.Register<AppForegroundedMessage>(this, AppBroughtToForeground);
 
@@ -174,7 +174,7 @@ namespace LANLADOR.ConduitApp.Services
 
                     // Sorting by cache index makes fiber numbers follow the order in which the
                     // offloads arrived.
-                    inspectionGroupings.Sort(ComparisonFunction);
+                    inspectionGroupings.Sort(CompareByCacheIndex);
 
                     bool skipMessageSent = false;
 
@@ -279,7 +279,7 @@ namespace LANLADOR.ConduitApp.Services
             }
         }
 
-        private int ComparisonFunction(Tuple<List<string>, int> x, Tuple<List<string>, int> y)
+        private int CompareByCacheIndex(Tuple<List<string>, int> x, Tuple<List<string>, int> y)
         {
             return x.Item2.CompareTo(y.Item2);
         }
@@ -414,7 +414,7 @@ namespace LANLADOR.ConduitApp.Services
             }
         }
 
-        private void FilesoffloadedFromDeviceThatHandlesNaming(FileOffloadedMessage args)
+        private void FilesOffloadedFromDeviceThatHandlesNaming(FileOffloadedMessage args)
         {
             // Only the part of FileName before the first '|' is used. The resulting relative path
             // is combined from device-supplied Job and Route values.
@@ -471,7 +471,7 @@ namespace LANLADOR.ConduitApp.Services
         {
             try
             {
-                byte[] commnetBytes = new byte[] { };
+                byte[] commentBytes = new byte[] { };
                 string header = "";
 
                 IReader file = new ByteArrayIReader(image);
@@ -490,20 +490,20 @@ namespace LANLADOR.ConduitApp.Services
                     // The low three bits encode the table size, so bits 010 give 2^(2+1) = 8
                     // entries, which is 24 bytes. The table is skipped only when the flag bit
                     // marking it as present is set.
-                    int globalColorTableSize2 = (int)Math.Pow(2, (ExistingColorTableFlag & 0x07) + 1);
+                    int globalColorTableSize = (int)Math.Pow(2, (ExistingColorTableFlag & 0x07) + 1);
                     if ((ExistingColorTableFlag & 0x80) != 0)
-                        file.ReadX(globalColorTableSize2 * 3);
+                        file.ReadX(globalColorTableSize * 3);
 
                     // The value is read as little-endian, so bytes 0x21 0xFE read as 0xFE21.
                     ushort Extension_Introducer_plus_Comment_Label = (ushort)(0x21 + (0xFE << 8));
                     if (file.ReadUInt16() == Extension_Introducer_plus_Comment_Label)
                     {
                         int commentLength = file.ReadByte();
-                        commnetBytes = file.ReadX(commentLength);
+                        commentBytes = file.ReadX(commentLength);
                     }
                 }
 
-                return Encoding.ASCII.GetString(commnetBytes)[9].ToString() ?? ""; // its the 10 character
+                return Encoding.ASCII.GetString(commentBytes)[9].ToString() ?? ""; // its the 10 character
             }
             catch { }
 
@@ -544,9 +544,9 @@ namespace LANLADOR.ConduitApp.Services
                 var bytes = new byte[len];
                 Buffer.BlockCopy(image, i + 4, bytes, 0, len);
 
-                var s = Encoding.UTF8.GetString(bytes)[9];
+                var passFailCharacter = Encoding.UTF8.GetString(bytes)[9];
 
-                return s.ToString() ?? "";
+                return passFailCharacter.ToString() ?? "";
             }
             catch { }
 
