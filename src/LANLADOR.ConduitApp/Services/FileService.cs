@@ -1003,19 +1003,19 @@ namespace LANLADOR.ConduitApp.Services
                     // Item names are split on underscores into group and number. If the name has
                     // no underscore, IndexOf returns -1 and Substring throws, which the catch
                     // below logs, so nothing is shared.
-                    int firstUndersscore = item.Name.IndexOf("_");
-                    string group = item.Name.Substring(0, firstUndersscore).Replace("_", "");
-                    int secondUnderscore = item.Name.Substring(firstUndersscore + 1).IndexOf("_");
+                    int firstUnderscore = item.Name.IndexOf("_");
+                    string group = item.Name.Substring(0, firstUnderscore).Replace("_", "");
+                    int secondUnderscore = item.Name.Substring(firstUnderscore + 1).IndexOf("_");
 
                     // When there is no second underscore, the number runs to the end of the name.
                     // Example: "A_12" gives group "A" and number "12".
                     if (secondUnderscore == -1)
                     {
-                        secondUnderscore = item.Name.Substring(firstUndersscore + 1).Length;
+                        secondUnderscore = item.Name.Substring(firstUnderscore + 1).Length;
                     }
 
 
-                    string number = item.Name.Substring(firstUndersscore + 1, secondUnderscore).Replace("_", "");
+                    string number = item.Name.Substring(firstUnderscore + 1, secondUnderscore).Replace("_", "");
                     string ProjectFolder = "";
                     // The project is the first path segment of the folder's relative path, split
                     // on the platform's separator: the whole path for a folder directly under
