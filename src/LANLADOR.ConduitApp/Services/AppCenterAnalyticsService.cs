@@ -75,7 +75,7 @@ namespace LANLADOR.ConduitApp.Services
 
         }
 
-        public void DeviceUnpairedp(BluetoothDevice item)
+        public void DeviceUnpaired(BluetoothDevice item)
         {
             var props = new Dictionary<string, string>
             {

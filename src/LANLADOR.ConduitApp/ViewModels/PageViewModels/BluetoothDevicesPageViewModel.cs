@@ -385,7 +385,7 @@ namespace LANLADOR.ConduitApp.ViewModels.PageViewModels
                 if (newState == BluetoothBondState.NotBonded)
                 {
                     OnDeviceUnPaired();
-                    AnalyticsService.DeviceUnpairedp(e.Item1);
+                    AnalyticsService.DeviceUnpaired(e.Item1);
                 }
             }
             else if (previousState == BluetoothBondState.Bonding)
