@@ -35,11 +35,11 @@ namespace LANLADOR.ConduitApp.Classes.Generators.Helpers
                 return 0;
             }
 
-            var rect2 = new SKRect();
-            ForegroundPaint.MeasureText(Name, ref rect2);
+            var textBounds = new SKRect();
+            ForegroundPaint.MeasureText(Name, ref textBounds);
             // Centres the text vertically by measuring its bounds. The text is left aligned with a
             // 10-pixel padding.
-            var yText = (height / 2f) + y + (rect2.Height / 2);
+            var yText = (height / 2f) + y + (textBounds.Height / 2);
             var xText = x + DEFAULT_PADDING;
             canvas.DrawText(Name, xText, yText, ForegroundPaint);
 

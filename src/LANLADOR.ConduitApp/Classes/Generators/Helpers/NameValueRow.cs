@@ -36,17 +36,17 @@ namespace LANLADOR.ConduitApp.Classes.Generators.Helpers
                 return 0;
             }
 
-            var rect2 = new SKRect();
-            ForegroundPaint.MeasureText(Name + ": ", ref rect2);
+            var textBounds = new SKRect();
+            ForegroundPaint.MeasureText(Name + ": ", ref textBounds);
 
-            var yText = (height / 2f) + y + (rect2.Height / 2);
+            var yText = (height / 2f) + y + (textBounds.Height / 2);
             var xText = x + DEFAULT_PADDING;
             canvas.DrawText(Name + ": ", xText, yText, ForegroundPaint);
 
             if (Value != null)
             {
                 // The value starts 5 pixels after the measured "Name: " label.
-                canvas.DrawText(Value, xText + rect2.Width + 5, yText, ForegroundPaint);
+                canvas.DrawText(Value, xText + textBounds.Width + 5, yText, ForegroundPaint);
             }
             return y + height;
         }

@@ -94,19 +94,19 @@ namespace LANLADOR.ConduitApp.Classes.Generators.Helpers
                 return 0;
             }
 
-            SKRect rect2;
+            SKRect textBounds;
 
             if (ResultImage != null)
             {
                 // The icon is drawn as a square, height by height, at the right edge of the cell.
-                var rect3 = new SKRect(x + width - height, y, width + x, y + height);
-                DrawImage(canvas, ResultImage, rect3);
+                var iconRect = new SKRect(x + width - height, y, width + x, y + height);
+                DrawImage(canvas, ResultImage, iconRect);
             }
 
-            rect2 = new SKRect();
-            ForegroundPaint.MeasureText(Text, ref rect2);
-            var yPos = (height / 2f) + y + (rect2.Height / 2);
-            var xPos = ((width - rect2.Width) / 2) + x;
+            textBounds = new SKRect();
+            ForegroundPaint.MeasureText(Text, ref textBounds);
+            var yPos = (height / 2f) + y + (textBounds.Height / 2);
+            var xPos = ((width - textBounds.Width) / 2) + x;
 
             canvas.DrawText(Text, xPos, yPos, ForegroundPaint);
 
@@ -148,18 +148,18 @@ namespace LANLADOR.ConduitApp.Classes.Generators.Helpers
                 return 0;
             }
 
-            SKRect rect2;
+            SKRect textBounds;
 
             if (ResultImage != null)
             {
-                var rect3 = new SKRect(x + width - height, y, width + x, y + height);
-                DrawImage(canvas, ResultImage, rect3);
+                var iconRect = new SKRect(x + width - height, y, width + x, y + height);
+                DrawImage(canvas, ResultImage, iconRect);
             }
 
-            rect2 = new SKRect();
-            ForegroundPaint.MeasureText(Text, ref rect2);
-            var yPos = (height / 2f) + y + (rect2.Height / 2);
-            var xPos = ((width - rect2.Width)/2) + x;
+            textBounds = new SKRect();
+            ForegroundPaint.MeasureText(Text, ref textBounds);
+            var yPos = (height / 2f) + y + (textBounds.Height / 2);
+            var xPos = ((width - textBounds.Width)/2) + x;
             canvas.DrawText(Text, xPos, yPos, ForegroundPaint);
 
             return y + height;
@@ -182,17 +182,17 @@ namespace LANLADOR.ConduitApp.Classes.Generators.Helpers
             {
                 // Insets the icon by 10 pixels on each side; a cell under 20 pixels wide gives a
                 // negative width.
-                var rect4 = new SKRect(x + 10, y + 10, width + x - 10, (y + (height * 2) - 10));
-                DrawImage(canvas, ZoneImage, rect4);
+                var zoneImageRect = new SKRect(x + 10, y + 10, width + x - 10, (y + (height * 2) - 10));
+                DrawImage(canvas, ZoneImage, zoneImageRect);
             }
 
-            var rect2 = new SKRect();
-            ForegroundPaint.MeasureText(Text, ref rect2);
+            var textBounds = new SKRect();
+            ForegroundPaint.MeasureText(Text, ref textBounds);
 
             // The text sits at the bottom of the double-height cell, offset right by its own width
             // rather than centred.
-            var yPos = (height * 2) + y - rect2.Height;
-            var xPos = (rect2.Width) + x;
+            var yPos = (height * 2) + y - textBounds.Height;
+            var xPos = (textBounds.Width) + x;
             canvas.DrawText(Text, xPos, yPos, ForegroundPaint);
 
             // Reports only a single height, although it draws two rows tall.
