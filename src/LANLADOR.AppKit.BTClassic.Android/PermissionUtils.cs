@@ -47,7 +47,7 @@ namespace LANLADOR.AppKit.BTClassic.Android
         /// One request code (1000) is shared by every request below, so a result callback cannot
         /// tell which set was asked for.
         /// </summary>
-        public const int RC_LOCATION_PERMISSIONS = 0x3e8;
+        public const int RC_LOCATION_PERMISSIONS = 1000;
 
         /// <summary>
         /// True only when every permission in the set is granted; the query yields the first
@@ -57,13 +57,13 @@ namespace LANLADOR.AppKit.BTClassic.Android
         {
             if (NewBluetooth)
             {
-                return (from string item in BLUETOOTH_PERMISSIONS
+                return (from item in BLUETOOTH_PERMISSIONS
                         where ContextCompat.CheckSelfPermission(context, item) != Permission.Granted
                         select item).FirstOrDefault() == null;
             }
             else
             {
-                return (from string item in LOCATION_PERMISSIONS
+                return (from item in LOCATION_PERMISSIONS
                         where ContextCompat.CheckSelfPermission(context, item) != Permission.Granted
                         select item).FirstOrDefault() == null;
             }
@@ -76,13 +76,13 @@ namespace LANLADOR.AppKit.BTClassic.Android
         {
             if (NewBluetooth)
             {
-                return (from string item in BLUETOOTH_SCAN_PERMISSIONS
+                return (from item in BLUETOOTH_SCAN_PERMISSIONS
                         where ContextCompat.CheckSelfPermission(context, item) != Permission.Granted
                         select item).FirstOrDefault() == null;
             }
             else
             {
-                return (from string item in LOCATION_PERMISSIONS
+                return (from item in LOCATION_PERMISSIONS
                         where ContextCompat.CheckSelfPermission(context, item) != Permission.Granted
                         select item).FirstOrDefault() == null;
             }
@@ -90,7 +90,7 @@ namespace LANLADOR.AppKit.BTClassic.Android
 
         public static bool HasLocationPermissions(this Context context)
         {
-            return (from string item in LOCATION_PERMISSIONS
+            return (from item in LOCATION_PERMISSIONS
                     where ContextCompat.CheckSelfPermission(context, item) != Permission.Granted
                     select item).FirstOrDefault() == null;
         }
