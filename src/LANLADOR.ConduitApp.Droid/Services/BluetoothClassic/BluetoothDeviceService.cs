@@ -50,7 +50,7 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 				{Bond.Bonded, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState.BondBonded}
 			};
 
-		private readonly string name = "JASPER";
+		private readonly string serviceName = "JASPER";
 		/// <summary>
 		/// Serial Port Profile UUID; a remote device must open RFCOMM with this same UUID to reach
 		/// the listener in StartListening.
@@ -475,10 +475,10 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 						Name = btDeviceName
 					};
 
-					BluetoothBondState newBondState1 = BondStateMap[newBondState];
-					BluetoothBondState prevBondState1 = BondStateMap[prevBondState];
+					BluetoothBondState newBluetoothBondState = BondStateMap[newBondState];
+					BluetoothBondState prevBluetoothBondState = BondStateMap[prevBondState];
 
-					DeviceBondStateChanged?.Invoke(this, new Tuple<BluetoothDevice, BluetoothBondState, BluetoothBondState>(bondedBluetoothDevice, newBondState1, prevBondState1));
+					DeviceBondStateChanged?.Invoke(this, new Tuple<BluetoothDevice, BluetoothBondState, BluetoothBondState>(bondedBluetoothDevice, newBluetoothBondState, prevBluetoothBondState));
 					break;
 
 				default:
@@ -526,12 +526,12 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 						BluetoothSocket bluetoothSocket = null;
 						// A fresh server socket for each connection: it is closed after one
 						// accept, so only one pending incoming connection is served at a time.
-						BluetoothServerSocket ss = GetBtAdapter().ListenUsingRfcommWithServiceRecord(name, uuid);
+						BluetoothServerSocket serverSocket = GetBtAdapter().ListenUsingRfcommWithServiceRecord(serviceName, uuid);
 						while (bluetoothSocket == null)
 						{
 							try
 							{
-								bluetoothSocket = ss.Accept();
+								bluetoothSocket = serverSocket.Accept();
 							}
 							catch (Exception ex)
 							{
@@ -543,8 +543,8 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 							}
 						}
 
-						ss.Close();
-						ss.Dispose();
+						serverSocket.Close();
+						serverSocket.Dispose();
 
 						Messenger.Send(new BluetoothDeviceConnected()
 						{
