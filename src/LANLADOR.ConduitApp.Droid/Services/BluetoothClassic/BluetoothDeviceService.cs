@@ -42,12 +42,12 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 		/// Indexed directly in OnReceive, so a bond value outside these three keys throws
 		/// KeyNotFoundException there.
 		/// </summary>
-		private readonly Dictionary<Bond, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState> BondStateMap =
+		private readonly Dictionary<Bond, BluetoothBondState> BondStateMap =
 			new Dictionary<Bond, BluetoothBondState>
 			{         
-				{Bond.None, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState.BondNone},
-				{Bond.Bonding, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState.BondBonding},
-				{Bond.Bonded, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState.BondBonded}
+				{Bond.None, BluetoothBondState.BondNone},
+				{Bond.Bonding, BluetoothBondState.BondBonding},
+				{Bond.Bonded, BluetoothBondState.BondBonded}
 			};
 
 		private readonly string serviceName = "JASPER";
@@ -70,7 +70,7 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
 		public event EventHandler BluetoothDisabled;
 		public event EventHandler BluetoothEnabled;
-		public event EventHandler<Tuple<BluetoothDevice, bool>>? DeviceDiscovered;
+		public event EventHandler<Tuple<BluetoothDevice, bool>> DeviceDiscovered;
 		public event EventHandler<Tuple<BluetoothDevice, BluetoothBondState, BluetoothBondState>> DeviceBondStateChanged;
 
 		private class DiscoveredDevice
@@ -161,9 +161,7 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
 			if (androidBluetoothDevice != null)
 			{
-				LANLADOR.AppKit.BTClassic.Android.BluetoothClient client = new LANLADOR.AppKit.BTClassic.Android.BluetoothClient(bluetoothDevice, androidBluetoothDevice);
-
-				return client;
+				return new LANLADOR.AppKit.BTClassic.Android.BluetoothClient(bluetoothDevice, androidBluetoothDevice);
 			}
 
 			throw new Exception("Named device not found.");
@@ -325,8 +323,7 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
 		public bool IsBluetoothEnabled()
 		{
-			var adapter = GetBtAdapter();
-			return adapter.IsEnabled;
+			return GetBtAdapter().IsEnabled;
 		}
 
 		public bool IsDevicePaired(BluetoothDevice afDevice)
