@@ -76,9 +76,9 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
         {
             // A single read of at most BufferSize (2048) bytes, so this returns only what has
             // arrived, not the whole stream; for example 300 pending bytes give a 300-byte array.
-            int num = InputStream.Read(ReadBuffer, 0, BufferSize);
-            byte[] finalBuffer = new byte[num];
-            System.Buffer.BlockCopy(ReadBuffer, 0, finalBuffer, 0, num);
+            int bytesRead = InputStream.Read(ReadBuffer, 0, BufferSize);
+            byte[] finalBuffer = new byte[bytesRead];
+            System.Buffer.BlockCopy(ReadBuffer, 0, finalBuffer, 0, bytesRead);
             return finalBuffer;
         }
 
@@ -95,9 +95,9 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
         public override string ReadExisting()
         {
-            int num = InputStream.Read(ReadBuffer, 0, BufferSize);
-            byte[] finalBuffer = new byte[num];
-            System.Buffer.BlockCopy(ReadBuffer, 0, finalBuffer, 0, num);
+            int bytesRead = InputStream.Read(ReadBuffer, 0, BufferSize);
+            byte[] finalBuffer = new byte[bytesRead];
+            System.Buffer.BlockCopy(ReadBuffer, 0, finalBuffer, 0, bytesRead);
             // ASCII decoding turns any byte above 127 into '?'.
             return System.Text.Encoding.ASCII.GetString(finalBuffer);
         }
