@@ -21,7 +21,7 @@ namespace LANLADOR.AppKit.BTClassic.Android
     public class BluetoothClient : AppKit.BTClassic.Abstracts.BluetoothClient
     {
         private readonly global::Android.Bluetooth.BluetoothDevice _bluetoothDevice;
-        private readonly AppKit.BTClassic.Abstracts.BluetoothDevice _BluetoothDevice;
+        private readonly AppKit.BTClassic.Abstracts.BluetoothDevice _device;
         private readonly ILogger _logger;
 
         private readonly IMessenger _messenger;
@@ -32,9 +32,9 @@ namespace LANLADOR.AppKit.BTClassic.Android
         /// </summary>
         private const int BT_CONNECTION_TIMEOUT_SHORT = 3000;
 
-        public BluetoothClient(AppKit.BTClassic.Abstracts.BluetoothDevice BluetoothDevice, global::Android.Bluetooth.BluetoothDevice bluetoothDevice)
+        public BluetoothClient(AppKit.BTClassic.Abstracts.BluetoothDevice device, global::Android.Bluetooth.BluetoothDevice bluetoothDevice)
         {
-            _BluetoothDevice = BluetoothDevice;
+            _device = device;
             _bluetoothDevice = bluetoothDevice;
             _logger = Bootloader.Logger;
             _messenger = Bootloader.Messenger;
@@ -55,7 +55,7 @@ namespace LANLADOR.AppKit.BTClassic.Android
             if (_bluetoothDevice.BondState != Bond.Bonded)
             {
                 // Initiate bonding.
-                _logger.Debug($"Bluetooth device {_BluetoothDevice} is not paired yet.  Initiating bonding process...", GetType(),
+                _logger.Debug($"Bluetooth device {_device} is not paired yet.  Initiating bonding process...", GetType(),
                     nameof(ConnectToDevice));
 
                 // This is a call to a synchronous method.  It will return true if the attempt to start
@@ -65,7 +65,7 @@ namespace LANLADOR.AppKit.BTClassic.Android
 
                 if (pairOk == false)
                     // Still not paired, so we return without attempting to connect via the socket.
-                    _logger.Error($"Error starting bonding/pairing for device {_BluetoothDevice}.", GetType(), nameof(ConnectToDevice));
+                    _logger.Error($"Error starting bonding/pairing for device {_device}.", GetType(), nameof(ConnectToDevice));
 
                 // Returns whether or not pairing started, so a failed start is only logged and the
                 // caller is not told.
@@ -76,8 +76,8 @@ namespace LANLADOR.AppKit.BTClassic.Android
             // so _socket stays null on this path.
             _messenger.Send(new BluetoothConnectionSucceededMessage()
                 {
-                    BluetoothDeviceName = _BluetoothDevice.Name,
-                    Device = _BluetoothDevice,
+                    BluetoothDeviceName = _device.Name,
+                    Device = _device,
                     ConnectionTimeLessThanMs = BT_CONNECTION_TIMEOUT_SHORT
                 });
 
