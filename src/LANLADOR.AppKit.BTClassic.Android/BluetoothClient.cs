@@ -67,7 +67,7 @@ namespace LANLADOR.AppKit.BTClassic.Android
                     // Still not paired, so we return without attempting to connect via the socket.
                     _logger.Error($"Error starting bonding/pairing for device {_device}.", GetType(), nameof(ConnectToDevice));
 
-                // Returns whether or not pairing started, so a failed start is only logged and the
+                // Completes whether or not pairing started, so a failed start is only logged and the
                 // caller is not told.
                 return Task.CompletedTask;
             }
