@@ -42,15 +42,15 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 		/// Indexed directly in OnReceive, so a bond value outside these three keys throws
 		/// KeyNotFoundException there.
 		/// </summary>
-		private readonly Dictionary<Bond, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState> BondStateMap =
+		private readonly Dictionary<Bond, BluetoothBondState> BondStateMap =
 			new Dictionary<Bond, BluetoothBondState>
 			{         
-				{Bond.None, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState.BondNone},
-				{Bond.Bonding, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState.BondBonding},
-				{Bond.Bonded, LANLADOR.AppKit.BTClassic.Enums.BluetoothBondState.BondBonded}
+				{Bond.None, BluetoothBondState.BondNone},
+				{Bond.Bonding, BluetoothBondState.BondBonding},
+				{Bond.Bonded, BluetoothBondState.BondBonded}
 			};
 
-		private readonly string name = "JASPER";
+		private readonly string serviceName = "JASPER";
 		/// <summary>
 		/// Serial Port Profile UUID; a remote device must open RFCOMM with this same UUID to reach
 		/// the listener in StartListening.
@@ -70,7 +70,7 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
 		public event EventHandler BluetoothDisabled;
 		public event EventHandler BluetoothEnabled;
-		public event EventHandler<Tuple<BluetoothDevice, bool>>? DeviceDiscovered;
+		public event EventHandler<Tuple<BluetoothDevice, bool>> DeviceDiscovered;
 		public event EventHandler<Tuple<BluetoothDevice, BluetoothBondState, BluetoothBondState>> DeviceBondStateChanged;
 
 		private class DiscoveredDevice
@@ -161,9 +161,7 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
 			if (androidBluetoothDevice != null)
 			{
-				LANLADOR.AppKit.BTClassic.Android.BluetoothClient client = new LANLADOR.AppKit.BTClassic.Android.BluetoothClient(bluetoothDevice, androidBluetoothDevice);
-
-				return client;
+				return new LANLADOR.AppKit.BTClassic.Android.BluetoothClient(bluetoothDevice, androidBluetoothDevice);
 			}
 
 			throw new Exception("Named device not found.");
@@ -325,8 +323,7 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 
 		public bool IsBluetoothEnabled()
 		{
-			var adapter = GetBtAdapter();
-			return adapter.IsEnabled;
+			return GetBtAdapter().IsEnabled;
 		}
 
 		public bool IsDevicePaired(BluetoothDevice afDevice)
@@ -475,10 +472,10 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 						Name = btDeviceName
 					};
 
-					BluetoothBondState newBondState1 = BondStateMap[newBondState];
-					BluetoothBondState prevBondState1 = BondStateMap[prevBondState];
+					BluetoothBondState newBluetoothBondState = BondStateMap[newBondState];
+					BluetoothBondState prevBluetoothBondState = BondStateMap[prevBondState];
 
-					DeviceBondStateChanged?.Invoke(this, new Tuple<BluetoothDevice, BluetoothBondState, BluetoothBondState>(bondedBluetoothDevice, newBondState1, prevBondState1));
+					DeviceBondStateChanged?.Invoke(this, new Tuple<BluetoothDevice, BluetoothBondState, BluetoothBondState>(bondedBluetoothDevice, newBluetoothBondState, prevBluetoothBondState));
 					break;
 
 				default:
@@ -526,12 +523,12 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 						BluetoothSocket bluetoothSocket = null;
 						// A fresh server socket for each connection: it is closed after one
 						// accept, so only one pending incoming connection is served at a time.
-						BluetoothServerSocket ss = GetBtAdapter().ListenUsingRfcommWithServiceRecord(name, uuid);
+						BluetoothServerSocket serverSocket = GetBtAdapter().ListenUsingRfcommWithServiceRecord(serviceName, uuid);
 						while (bluetoothSocket == null)
 						{
 							try
 							{
-								bluetoothSocket = ss.Accept();
+								bluetoothSocket = serverSocket.Accept();
 							}
 							catch (Exception ex)
 							{
@@ -543,8 +540,8 @@ namespace LANLADOR.ConduitApp.Droid.Services.BluetoothClassic
 							}
 						}
 
-						ss.Close();
-						ss.Dispose();
+						serverSocket.Close();
+						serverSocket.Dispose();
 
 						Messenger.Send(new BluetoothDeviceConnected()
 						{
